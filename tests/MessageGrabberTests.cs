@@ -3,7 +3,7 @@ using System.Linq;
 using System.Web;
 using MessageGrabber;
 using RestSharp;
-using TwitterApiStub;
+using WebServiceStubs;
 using Xunit;
 
 namespace Tests

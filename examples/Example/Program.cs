@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using MessageGrabber;
+using ObsaDex.CloudServices.Api;
+using ObsaDex.CloudServices.Api.Clients.Upload;
+using ObsaDex.CloudServices.Api.OAuth;
 using RestSharp;
 using SnagitDotNetRes;
 
@@ -10,7 +14,8 @@ namespace Example
     {
         private const string Usage = @"usage:
   Example.exe strings NAME...                                   print string resources by name
-  Example.exe messages BASE_URL KEY SECRET HANDLE [FILTER...]   print a handle's messages (replies and retweets included)";
+  Example.exe messages BASE_URL KEY SECRET HANDLE [FILTER...]   print a handle's messages (replies and retweets included)
+  Example.exe upload BASE_URL ACCESS_TOKEN FILE                 upload a file to the storage service";
 
         public static int Main(string[] args)
         {
@@ -25,10 +30,25 @@ namespace Example
                     foreach (Message m in grabber.GetMessages(new TwitterGetMessagesSearchInfo(args[4], true, true, 100, args.Skip(5).ToArray())))
                         Console.WriteLine("{0} {1:u} {2} ({3}): {4} [{5} links]", m.UniqueId, m.CreationTime, m.Username, m.Handle, m.Text, m.Links.Count);
                     return 0;
+                case "upload" when args.Length == 4:
+                    var storage = new StorageClient(new FixedTokenProvider(args[2]), args[1]);
+                    storage.UploadProgressChanged += (s, e) => Console.WriteLine("{0}: {1} of {2} bytes sent", e.FileName, e.BytesSent, e.TotalBytes);
+                    ObsaDexFile file = storage.Upload(args[3]);
+                    Console.WriteLine("id {0}\ncontent {1}", file.Id, file.ContentUrl);
+                    return 0;
                 default:
                     Console.Error.WriteLine(Usage);
                     return 2;
             }
+        }
+
+        /// <summary>The caller's token provider: here, one fixed token given on the command line.</summary>
+        private class FixedTokenProvider : IOauth2AccessTokenProvider
+        {
+            private readonly string _token;
+            public FixedTokenProvider(string token) { _token = token; }
+            public ObsaDexAccessToken GetAccessToken() => new ObsaDexAccessToken { AccessToken = _token };
+            public Task<ObsaDexAccessToken> GetAccessTokenAsync() => Task.FromResult(GetAccessToken());
         }
     }
 }

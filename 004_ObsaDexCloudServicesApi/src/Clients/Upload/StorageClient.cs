@@ -131,8 +131,7 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 				throw new FileNotFoundException(string.Format("Could not find file {0} to upload", filePath));
 			}
 
-			// The using block disposes the file stream; EnqueueChunks also disposes it, and
-			// disposing a FileStream twice is harmless.
+			// The using block disposes the file stream once every upload round is done.
 			using (var fileStream = File.OpenRead(filePath))
 			{
 				var fileInfo = new FileInfo(filePath);
@@ -200,8 +199,7 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 				}
 				catch (MissingChunksException mcex)
 				{
-					// Retries rely on the stream still being readable, but EnqueueChunks disposes
-					// it at the end of every round.
+					// Retries read the missing chunks again from the same, still open stream.
 					chunksToUpload = mcex.MissingChunks;
 					continue; // try again to Complete the upload
 				}
@@ -404,23 +402,16 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 		/// <param name="chunks">The chunks to read from the given stream</param>
 		private void EnqueueChunks(BlockingCollection<ChunkData> chunkQueue, string fileId, Stream stream, IEnumerable<ChunkMetadata> chunks)
 		{
-			try
+			// The stream stays open for the retry rounds; its owner disposes it. When reading
+			// fails, CompleteAdding is skipped, so worker tasks keep polling an open queue.
+			foreach (var chunk in chunks)
 			{
-				foreach (var chunk in chunks)
-				{
-					// Seeking by index means a missing-chunk list can be sparse and in any order.
-					stream.Seek((long)chunk.Index * ChunkSize, SeekOrigin.Begin);
+				// Seeking by index means a missing-chunk list can be sparse and in any order.
+				stream.Seek((long)chunk.Index * ChunkSize, SeekOrigin.Begin);
 
-					var chunkBytes = ReadBytes(stream, chunk.SizeInBytes);
+				var chunkBytes = ReadBytes(stream, chunk.SizeInBytes);
 
-					chunkQueue.Add(new ChunkData(fileId, chunk.Index, chunkBytes));
-				}
-			}
-			finally
-			{
-				// The stream is disposed even when reading fails. CompleteAdding is skipped in
-				// that case, so worker tasks keep polling an open queue.
-				stream.Dispose();
+				chunkQueue.Add(new ChunkData(fileId, chunk.Index, chunkBytes));
 			}
 			chunkQueue.CompleteAdding();
 		}

@@ -1,0 +1,7 @@
+namespace ObsaDex.CloudServices.Api.OAuth
+{
+    public class ObsaDexAccessToken
+    {
+        public string AccessToken { get; set; }
+    }
+}
