@@ -4,39 +4,19 @@ using System.Windows.Input;
 namespace WPFCommonControls.Command
 {
     /// <summary>
-    /// A command that runs a delegate; WPF asks it again whether it can execute whenever the
-    /// CommandManager suggests a requery.
+    /// A command that runs a delegate without a parameter.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : RelayCommand<object>
     {
-        private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
-
         public RelayCommand(Action execute, Func<bool> canExecute = null)
+            : base(parameter => execute(), canExecute == null ? (Func<object, bool>)null : parameter => canExecute())
         {
-            _execute = execute;
-            _canExecute = canExecute;
-        }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return _canExecute == null || _canExecute();
-        }
-
-        public void Execute(object parameter)
-        {
-            _execute();
         }
     }
 
     /// <summary>
-    /// A command that runs a delegate with the command parameter as a T.
+    /// A command that runs a delegate with the command parameter as a T; WPF asks it again whether it
+    /// can execute whenever the CommandManager suggests a requery.
     /// </summary>
     public class RelayCommand<T> : ICommand
     {
