@@ -78,228 +78,228 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   public static extern unsafe void* EncodePointer(void* Ptr);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("msvcp100.dll", SetLastError = true, EntryPoint = "?_Incref@facet@locale@std@@QAEXXZ", CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void ReleaseLocaleFacet(std.locale.facet* facet);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??_V@YAXPAX@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void FreeNarrowString(sbyte* text);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe uint mixerOpen(HMIXER__** mixer, uint deviceId, uint callback, uint instance, uint flags);
+  internal static extern unsafe uint mixerOpen(HMIXER__** mixer, uint deviceId, nint callback, nint instance, uint flags);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint mixerGetID(HMIXEROBJ__* mixerObject, uint* mixerId, uint flags);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* calloc(uint count, uint size);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("ole32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int CoCreateInstance(_GUID* classId, IUnknown* outer, uint context, _GUID* interfaceId, void** instance);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe uint waveInMessage(HWAVEIN__* waveIn, uint message, uint param1, uint param2);
+  internal static extern unsafe uint waveInMessage(HWAVEIN__* waveIn, uint message, nint param1, nint param2);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint waveInGetDevCapsW(uint deviceId, tagWAVEINCAPSW* caps, uint size);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern uint waveInGetNumDevs();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??_V@YAXPAX@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void FreeNarrowBuffer(sbyte* buffer);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??_U@YAPAXI@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* AllocateRaw(uint size);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void __CxxUnregisterExceptionObject(void* storage, int rethrow);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern int __CxxQueryExceptionSize();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __CxxDetectRethrow(void* exceptionPointers);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __CxxExceptionFilter(void* exception, void* type, int adjectives, void* buildFrom);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??2@YAPAXI@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* AllocateMemory(uint size);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??4exception@std@@QAEAAV01@ABV01@@Z", CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe std.exception* AssignException(std.exception* self, std.exception* other);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void _CxxThrowException(void* exception, _s__ThrowInfo* throwInfo);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* memmove(void* destination, void* source, uint count);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "?__ExceptionPtrCopy@@YAXPAXPBX@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void __ExceptionPtrCopy(void* destination, void* source);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??_V@YAXPAX@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void FreeBuffer(void* buffer);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??3@YAXPAX@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void delete(void* pointer);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??1exception@std@@UAE@XZ", CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyException(std.exception* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??0exception@std@@QAE@ABQBD@Z", CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe std.exception* ConstructException(std.exception* self, sbyte** message);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int CloseHandle(void* handle);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint waveInClose(HWAVEIN__* waveIn);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint waveInReset(HWAVEIN__* waveIn);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void Sleep(uint milliseconds);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe uint waveInOpen(HWAVEIN__** waveIn, uint deviceId, tWAVEFORMATEX* format, uint callback, uint instance, uint flags);
+  internal static extern unsafe uint waveInOpen(HWAVEIN__** waveIn, uint deviceId, tWAVEFORMATEX* format, void* callback, nint instance, uint flags);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint WaitForSingleObject(void* handle, uint milliseconds);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint waveInStart(HWAVEIN__* waveIn);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* CreateEventW(_SECURITY_ATTRIBUTES* attributes, int manualReset, int initialState, char* name);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("msvcp100.dll", SetLastError = true, EntryPoint = "?_Orphan_all@_Container_base0@std@@QAEXXZ", CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void OrphanAllIterators(std._Container_base0* container);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe NativeCounterHandle* CopyConstructString(NativeCounterHandle* self, NativeCounterHandle* source);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe NativeCounterHandle* AssignString2(NativeCounterHandle* self, NativeCounterHandle* source);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void ReleaseString(NativeCounterHandle* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe NativeCounterHandle* DestroyString(NativeCounterHandle* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe char* GetStringPointer(ATL.hp* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int CompareString(NativeCounterHandle* self, char* other);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe char* GetStringPointerWide(ATL.hp* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int WideCharToMultiByte(uint codePage, uint flags, char* wideText, int wideLength, sbyte* multiByteText, int multiByteLength, sbyte* defaultChar, int* usedDefaultChar);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   [return: MarshalAs(UnmanagedType.U1)]
   internal static extern unsafe bool IsEmptyString(ATL.hp* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int VariantCopy(tagVARIANT* destination, tagVARIANT* source);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void VariantInit(tagVARIANT* variant);
@@ -308,22 +308,22 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   internal static extern void _com_issue_error(int hr);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe NativeCounterHandle* AssignChars(NativeCounterHandle* self, char* text, int length);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int GetStringLength(ATL.hp* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int InterlockedIncrement(int* value);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("user32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int DestroyIcon(HICON__* icon);
@@ -341,92 +341,92 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe SOLVOFENUtl.SOLVOFENLanguage* CopySolvofenLanguage(SOLVOFENUtl.SOLVOFENLanguage* language);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe NativeCounterHandle* ConstructStringFromChars(NativeCounterHandle* self, char* text);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe ATL.IAtlStringMgr* AfxGetStringManager();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe ATL.hp* InitStringWithManager(ATL.hp* self, ATL.IAtlStringMgr* manager);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.ThisCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void ReleaseStringBuffer(ATL.hp* self);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* section);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint SysStringByteLen(char* text);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void AfxThrowOleException(int hr);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void AfxThrowMemoryException();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe char* SysAllocStringByteLen(sbyte* text, uint length);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void AfxThrowInvalidArgException();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int memcpy_s(void* destination, uint destinationSize, void* source, uint count);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* GlobalFree(void* memory);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int GlobalUnlock(void* memory);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint waveInUnprepareHeader(HWAVEIN__* waveIn, wavehdr_tag* header, uint size);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint waveInAddBuffer(HWAVEIN__* waveIn, wavehdr_tag* header, uint size);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("winmm.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint waveInPrepareHeader(HWAVEIN__* waveIn, wavehdr_tag* header, uint size);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* GlobalLock(void* memory);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* GlobalAlloc(uint flags, uint size);
@@ -435,12 +435,12 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int InternalDllMain(HINSTANCE__* instance, uint reason, void* reserved);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern int AfxIsModuleDll();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.StdCall)]
+  [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe HINSTANCE__* AfxGetInstanceHandleHelper();
@@ -453,7 +453,7 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* _getFiberPtrId();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void _amsg_exit(int code);
@@ -462,17 +462,17 @@ internal partial class Module1
   [SuppressUnmanagedCodeSecurity]
   internal static extern void __security_init_cookie();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void _cexit();
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* exceptionPointers);
 
-  [DllImport("", SetLastError = true, EntryPoint = "", CallingConvention = CallingConvention.Cdecl)]
+  [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "?terminate@@YAXXZ", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void terminate();

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using CaptureDotNet.AudioDevices;
+using CaptureInterop.AudioDevices;
 using MessageGrabber;
 using ObsaDex.CloudServices.Api;
 using ObsaDex.CloudServices.Api.Clients.Upload;
@@ -13,6 +15,7 @@ namespace Example
     public static class Program
     {
         private const string Usage = @"usage:
+  Example.exe mics                                              list the available microphones (Windows only)
   Example.exe strings NAME...                                   print string resources by name
   Example.exe messages BASE_URL KEY SECRET HANDLE [FILTER...]   print a handle's messages (replies and retweets included)
   Example.exe upload BASE_URL ACCESS_TOKEN FILE                 upload a file to the storage service";
@@ -21,6 +24,14 @@ namespace Example
         {
             switch (args.FirstOrDefault())
             {
+                case "mics":
+                    // As the engine's recorder does: devices allowed, only the available ones.
+                    using (var devices = new CAudioDeviceWrapper(false))
+                    {
+                        foreach (AudioDeviceContainer device in devices.GetAvailableAudioDevices())
+                            Console.WriteLine("{0}: {1}", device.AudioId, device.Name);
+                    }
+                    return 0;
                 case "strings" when args.Length > 1:
                     foreach (string name in args.Skip(1))
                         Console.WriteLine("{0} = {1}", name, SnagitResources.Manager.GetString(name, Resources.Culture));

@@ -1,0 +1,1 @@
+global using CaptureMode = CaptureDotNet.CaptureMode;

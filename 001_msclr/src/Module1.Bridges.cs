@@ -1,0 +1,128 @@
+using System;
+using System.Runtime.InteropServices;
+using CaptureDotNet;
+using CaptureDotNet.RecorderUI;
+
+// Constructors and destructors of the native classes that bridge the engine to its WPF windows.
+internal partial class Module1
+{
+  [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
+  private unsafe delegate void OneClickAction(COneClick* self);
+
+  [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
+  [return: MarshalAs(UnmanagedType.U1)]
+  private unsafe delegate bool OneClickQuery(COneClick* self);
+
+  [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
+  [return: MarshalAs(UnmanagedType.U1)]
+  private unsafe delegate bool OneClickGroupRemoval(COneClick* self, NativeCounterHandle* strGroupID);
+
+  [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
+  private unsafe delegate void OneClickSwitch(COneClick* self, [MarshalAs(UnmanagedType.U1)] bool value);
+
+  /// <summary>The IOneClick functions in vtable order; kept here so the delegates stay alive.</summary>
+  private static readonly unsafe Delegate[] OneClickFunctions =
+  {
+    new OneClickAction(HideOneClickWindow), new OneClickQuery(IsOneClickVisible),
+    new OneClickAction(OneClickNoOp1), new OneClickAction(OneClickNoOp2), new OneClickAction(OneClickNoOp3),
+    new OneClickAction(OneClickNoOp4), new OneClickAction(DisableOneClickUi), new OneClickAction(EnableOneClickUi),
+    new OneClickGroupRemoval(RemoveProfileGroup), new OneClickSwitch(SetAutoCollapse)
+  };
+
+  private static unsafe void** _oneClickVtable;
+
+  private static unsafe void** GetOneClickVtable()
+  {
+    if (_oneClickVtable == null)
+    {
+      var vtable = (void**)Marshal.AllocHGlobal(OneClickFunctions.Length * sizeof(void*)).ToPointer();
+      for (int slot = 0; slot < OneClickFunctions.Length; slot++)
+      {
+        vtable[slot] = Marshal.GetFunctionPointerForDelegate(OneClickFunctions[slot]).ToPointer();
+      }
+      _oneClickVtable = vtable;
+    }
+    return _oneClickVtable;
+  }
+
+  /// <summary>
+  /// COneClick's constructor: the IOneClick vtable at 0 points at the COneClick functions, and the
+  /// new one-click window is rooted at 4 and at 12, where those functions read it.
+  /// </summary>
+  internal static unsafe COneClick* aml(COneClick* self)
+  {
+    *(void***)self = GetOneClickVtable();
+    OneClickWindow window = new OneClickWindow();
+    InitGcHandleOneClick((msclr.hb*)((nint)self + 4), window);
+    InitGcHandleWindow((hj*)((nint)self + 12), window);
+    return self;
+  }
+
+  /// <summary>
+  /// ManagedRecorderUI's constructor. Layout: the RecordingUI's handle at 0, the delegate map at 4
+  /// (its proxy's handle at 8), and the last recording area handed on by the UI at 12: left, top,
+  /// right and bottom, then the monitor at 28.
+  /// </summary>
+  internal static unsafe ManagedRecorderUI* avh(ManagedRecorderUI* self, NativeCounterHandle* strLanguageCode, [MarshalAs(UnmanagedType.U1)] bool bVideoFeatureAvailable)
+  {
+    RecordingUI recorder = new RecordingUI(StringFromAtlString(strLanguageCode), bVideoFeatureAvailable);
+    InitRecordingHandle((jt*)self, recorder);
+    InitProxyHandle((ju*)((nint)self + 8));
+    ManagedRecorderUI.delegate_proxy_type proxy = GetOrCreateDelegateProxy((msclr.delegate_map.@internal.js*)((nint)self + 4), self);
+    recorder.RecordingAreaResized += proxy.ResizeEventManagedCallback;
+    return self;
+  }
+
+  /// <summary>
+  /// ManagedRecorderUI's destructor: the proxy is unhooked and detached, so a late event cannot reach
+  /// freed memory, and both handles are freed.
+  /// </summary>
+  internal static unsafe void avi(ManagedRecorderUI* self)
+  {
+    ju* proxySlot = (ju*)((nint)self + 8);
+    ManagedRecorderUI.delegate_proxy_type proxy = GetProxyTarget(proxySlot);
+    if (proxy != null)
+    {
+      GetRecordingUITarget((jt*)self).RecordingAreaResized -= proxy.ResizeEventManagedCallback;
+      proxy.detach();
+    }
+    FreeProxyHandle(proxySlot);
+    FreeRecordingHandle((jt*)self);
+  }
+
+  /// <summary>
+  /// Hands the engine the user's audio choices from the recorder window: the selected device's name
+  /// and whether the microphone and the system audio are muted.
+  /// </summary>
+  internal static unsafe void avn(ManagedRecorderUI* self, NativeCounterHandle* strSelectedAudioDeviceName, bool* bMuteMic, bool* bMuteSystemAudio)
+  {
+    RecordingUI recorder = GetRecordingUITarget((jt*)self);
+    string name = recorder.SelectedAudioDeviceName ?? "";
+    fixed (char* chars = name)
+    {
+      AssignChars(strSelectedAudioDeviceName, chars, name.Length);
+    }
+    *bMuteMic = recorder.Muted;
+    *bMuteSystemAudio = recorder.MuteSystemAudio;
+  }
+
+  /// <summary>CUnmanagedTutorial's destructor: frees the instruction page's handle at 4.</summary>
+  internal static unsafe void bbi(CUnmanagedTutorial* self)
+  {
+    FreeInstructionPage((iw*)((nint)self + 4));
+  }
+
+  /// <summary>
+  /// Hands a resize of the recording area to the native recorder: it is stored in the native object,
+  /// where the engine reads it.
+  /// </summary>
+  internal static unsafe void ResizeEventNative(ManagedRecorderUI* target, System.Drawing.Rectangle area, int monitor)
+  {
+    int* rect = (int*)((nint)target + 12);
+    rect[0] = area.Left;
+    rect[1] = area.Top;
+    rect[2] = area.Right;
+    rect[3] = area.Bottom;
+    rect[4] = monitor;
+  }
+}
