@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     // What runs without the native engine: the hot-key rules that need no stored profile, the level
-    // scaling, and the device list when devices are not allowed.
+    // scaling, the device list when devices are not allowed, and restarting a stopped microphone.
     public class CaptureInteropTests
     {
         private static unsafe ManagedProfile Profile(List<string> changes)
@@ -79,6 +79,17 @@ namespace Tests
                 Assert.Empty(wrapper.GetAudioDevices());
                 Assert.Empty(wrapper.GetAvailableAudioDevices());
             }
+        }
+
+        [Fact]
+        public void StoppedMicrophoneListensAgainWhenStarted()
+        {
+            var device = new MasterAudioDevice(0);
+            device.StopVolumeListening();
+            Assert.True(device.Canceled);
+            device.StartVolumeListening();
+            Assert.False(device.Canceled);
+            device.StopVolumeListening();
         }
     }
 }

@@ -105,9 +105,18 @@ namespace Tests
             }
 
             client.DeleteFile(original.Id);
-            Assert.Throws<StorageApiException>(() => client.GetContentUri(original.Id));
+            Assert.Contains("404", Assert.Throws<StorageApiException>(() => client.GetContentUri(original.Id)).Message);
             var fault = Assert.Throws<AggregateException>(() => client.CopyFileAsync(original.Id).Wait());
             Assert.IsType<StorageApiException>(Assert.Single(fault.InnerExceptions));
+        }
+
+        [Fact]
+        public void RefusedRequestReportsItsStatus()
+        {
+            _server.Dispose();
+            _server = new StorageServer(_port, "other-token");
+            var fault = Assert.Throws<StorageApiException>(() => Client().Upload(new MemoryStream(_data), "refused.bin"));
+            Assert.Contains("401", fault.Message);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using CaptureDotNet;
 using CaptureDotNet.RecorderUI;
+using CaptureDotNet.Tutorial;
 
 // Constructors and destructors of the native classes that bridge the engine to its WPF windows.
 internal partial class Module1
@@ -29,20 +30,38 @@ internal partial class Module1
     new OneClickGroupRemoval(RemoveProfileGroup), new OneClickSwitch(SetAutoCollapse)
   };
 
-  private static unsafe void** _oneClickVtable;
+  [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
+  private unsafe delegate void* TutorialDestructor(CUnmanagedTutorial* self, uint flags);
 
-  private static unsafe void** GetOneClickVtable()
+  [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
+  [return: MarshalAs(UnmanagedType.U1)]
+  private unsafe delegate bool TutorialDialog(ManagedTutorial* self);
+
+  /// <summary>
+  /// The tutorial's functions in vtable order, which is assumed: the scalar-deleting destructor, then
+  /// ShowTutorialDialog. Kept here so the delegates stay alive.
+  /// </summary>
+  private static readonly unsafe Delegate[] TutorialFunctions =
   {
-    if (_oneClickVtable == null)
+    new TutorialDestructor(DeleteTutorial), new TutorialDialog(ShowTutorialDialog)
+  };
+
+  private static unsafe void** _oneClickVtable;
+  private static unsafe void** _tutorialVtable;
+
+  /// <summary>The vtable that points at functions, built on first use and kept in vtable.</summary>
+  private static unsafe void** GetVtable(Delegate[] functions, ref void** vtable)
+  {
+    if (vtable == null)
     {
-      var vtable = (void**)Marshal.AllocHGlobal(OneClickFunctions.Length * sizeof(void*)).ToPointer();
-      for (int slot = 0; slot < OneClickFunctions.Length; slot++)
+      var table = (void**)Marshal.AllocHGlobal(functions.Length * sizeof(void*)).ToPointer();
+      for (int slot = 0; slot < functions.Length; slot++)
       {
-        vtable[slot] = Marshal.GetFunctionPointerForDelegate(OneClickFunctions[slot]).ToPointer();
+        table[slot] = Marshal.GetFunctionPointerForDelegate(functions[slot]).ToPointer();
       }
-      _oneClickVtable = vtable;
+      vtable = table;
     }
-    return _oneClickVtable;
+    return vtable;
   }
 
   /// <summary>
@@ -51,7 +70,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe COneClick* aml(COneClick* self)
   {
-    *(void***)self = GetOneClickVtable();
+    *(void***)self = GetVtable(OneClickFunctions, ref _oneClickVtable);
     OneClickWindow window = new OneClickWindow();
     InitGcHandleOneClick((msclr.hb*)((nint)self + 4), window);
     InitGcHandleWindow((hj*)((nint)self + 12), window);
@@ -106,6 +125,40 @@ internal partial class Module1
     *bMuteSystemAudio = recorder.MuteSystemAudio;
   }
 
+  /// <summary>
+  /// Allocates the 8-byte CUnmanagedTutorial the engine shows its instruction page through; a failed
+  /// allocation returns null, and the block is freed if the constructor throws.
+  /// </summary>
+  internal static unsafe ManagedTutorial* CreateTutorial()
+  {
+    CUnmanagedTutorial* memory = (CUnmanagedTutorial*)AllocateMemory(8u);
+    bool constructed = false;
+    try
+    {
+      CUnmanagedTutorial* tutorial = memory != null ? bbh(memory) : null;
+      constructed = true;
+      return (ManagedTutorial*)tutorial;
+    }
+    finally
+    {
+      if (!constructed)
+      {
+        delete(memory);
+      }
+    }
+  }
+
+  /// <summary>
+  /// CUnmanagedTutorial's constructor: the vtable at 0, and a new instruction page rooted at 4, where
+  /// ShowTutorialDialog reads it.
+  /// </summary>
+  internal static unsafe CUnmanagedTutorial* bbh(CUnmanagedTutorial* self)
+  {
+    *(void***)self = GetVtable(TutorialFunctions, ref _tutorialVtable);
+    InitInstructionPage((iw*)((nint)self + 4), new InstructionPage());
+    return self;
+  }
+
   /// <summary>CUnmanagedTutorial's destructor: frees the instruction page's handle at 4.</summary>
   internal static unsafe void bbi(CUnmanagedTutorial* self)
   {
@@ -114,7 +167,8 @@ internal partial class Module1
 
   /// <summary>
   /// Hands a resize of the recording area to the native recorder: it is stored in the native object,
-  /// where the engine reads it.
+  /// where the engine reads it. The offsets (the area at 12, the monitor at 28) are assumed, as for
+  /// avh's layout.
   /// </summary>
   internal static unsafe void ResizeEventNative(ManagedRecorderUI* target, System.Drawing.Rectangle area, int monitor)
   {

@@ -53,7 +53,9 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// The start sequence: each step first stores its failure message, so a failure names the stage.
+  /// The start sequence: the default-domain step and the unload registration each store their failure
+  /// message first, so a failure there names the stage; the exit-list steps store none, so a failure in
+  /// them reports the message stored before them.
   /// </summary>
   [SecurityCritical]
   internal static unsafe void bdg(b.LanguageSupport* self)

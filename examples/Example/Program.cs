@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CaptureDotNet.AudioDevices;
 using CaptureInterop.AudioDevices;
@@ -15,7 +16,7 @@ namespace Example
     public static class Program
     {
         private const string Usage = @"usage:
-  Example.exe mics                                              list the available microphones (Windows only)
+  Example.exe mics                                              list the available microphones and their levels (Windows only)
   Example.exe strings NAME...                                   print string resources by name
   Example.exe messages BASE_URL KEY SECRET HANDLE [FILTER...]   print a handle's messages (replies and retweets included)
   Example.exe upload BASE_URL ACCESS_TOKEN FILE                 upload a file to the storage service";
@@ -25,11 +26,17 @@ namespace Example
             switch (args.FirstOrDefault())
             {
                 case "mics":
-                    // As the engine's recorder does: devices allowed, only the available ones.
+                    // As the engine's recorder does: devices allowed, only the available ones, each metered
+                    // for a moment as its UI does while it shows the list.
                     using (var devices = new CAudioDeviceWrapper(false))
                     {
                         foreach (AudioDeviceContainer device in devices.GetAvailableAudioDevices())
-                            Console.WriteLine("{0}: {1}", device.AudioId, device.Name);
+                        {
+                            device.StartVolumeReporting();
+                            Thread.Sleep(1000);
+                            device.StopVolumeReporting();
+                            Console.WriteLine("{0}: {1} (level {2})", device.AudioId, device.Name, device.PreRecordingVolumeLevel);
+                        }
                     }
                     return 0;
                 case "strings" when args.Length > 1:

@@ -25,6 +25,18 @@ namespace CaptureDotNet.AudioDevices
         public event VolumeReportingStatusChangedDelegate StartReportingVolume;
         public event VolumeReportingStatusChangedDelegate StopReportingVolume;
 
+        /// <summary>Asks the microphone to report its level, as the recorder UI does while it shows the list.</summary>
+        public void StartVolumeReporting()
+        {
+            StartReportingVolume?.Invoke();
+        }
+
+        /// <summary>Asks the microphone to stop reporting its level.</summary>
+        public void StopVolumeReporting()
+        {
+            StopReportingVolume?.Invoke();
+        }
+
         public void UpdatePreRecordingVolumeLevel(int volume)
         {
             PreRecordingVolumeLevel = volume;

@@ -2,6 +2,7 @@
 // cannot be had: plain windows with the members part 001 calls, holding the state it sets and reads.
 using System.Collections.ObjectModel;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace CaptureDotNet
 {
@@ -32,8 +33,20 @@ namespace CaptureDotNet
 
 namespace CaptureDotNet.Tutorial
 {
-    /// <summary>The tutorial's instruction dialog.</summary>
-    public class InstructionPage : Window { }
+    /// <summary>The tutorial's instruction dialog: OK confirms it, Cancel (or Escape) does not.</summary>
+    public class InstructionPage : Window
+    {
+        public InstructionPage()
+        {
+            var ok = new Button { Content = "OK", IsDefault = true };
+            ok.Click += (sender, e) => DialogResult = true;
+            var buttons = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(12) };
+            buttons.Children.Add(ok);
+            buttons.Children.Add(new Button { Content = "Cancel", IsCancel = true });
+            Content = buttons;
+            SizeToContent = SizeToContent.WidthAndHeight;
+        }
+    }
 }
 
 namespace CaptureDotNet.RecorderUI
@@ -47,9 +60,16 @@ namespace CaptureDotNet.RecorderUI
         {
             Language = System.Windows.Markup.XmlLanguage.GetLanguage(languageCode);
             IsVideoMode = videoFeatureAvailable;
+            LocationChanged += (sender, e) => RaiseRecordingAreaResized();
+            SizeChanged += (sender, e) => RaiseRecordingAreaResized();
         }
 
-        /// <summary>Raised when the user moves or resizes the recording area.</summary>
+        private void RaiseRecordingAreaResized()
+        {
+            RecordingAreaResized?.Invoke(new System.Drawing.Rectangle((int)Left, (int)Top, (int)ActualWidth, (int)ActualHeight), 0);
+        }
+
+        /// <summary>Raised when the user moves or resizes the window: its bounds, on monitor 0.</summary>
         public event RecordingAreaResizedHandler RecordingAreaResized;
 
         public int VideoDuration { get; set; }

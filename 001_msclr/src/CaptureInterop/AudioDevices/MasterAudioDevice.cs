@@ -105,7 +105,8 @@ namespace CaptureInterop.AudioDevices
         public void StartVolumeListening()
         {
             // Each call starts a new background listener. Calling it twice runs two listeners on
-            // the same device.
+            // the same device. A stopped device's flag is cleared first, so it reports again.
+            Canceled = false;
             DeviceVolumeListener _volumeListener = new DeviceVolumeListener(_deviceIndex, this);
             _volumeListener.RunListener();
         }
@@ -113,7 +114,7 @@ namespace CaptureInterop.AudioDevices
         public void StopVolumeListening()
         {
             // Stopping only sets the flag, so the listener ends whenever it next checks Canceled.
-            // Nothing shown here clears the flag again.
+            // StartVolumeListening clears it again.
             Canceled = true;
         }
     }

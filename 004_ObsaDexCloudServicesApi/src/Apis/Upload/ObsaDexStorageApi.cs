@@ -129,12 +129,13 @@ namespace ObsaDex.CloudServices.Api.Apis.Upload
         }
 
         /// <summary>
-        /// A request that did not complete, or that the service answered with an error status, becomes a
-        /// StorageApiException.
+        /// A request that the service answered with an error status, or that did not complete, becomes a
+        /// StorageApiException. An error status is reported first: RestSharp also marks the response as not
+        /// completed when the error body does not deserialize into the expected type.
         /// </summary>
         private static TResponse Check<TResponse>(TResponse response) where TResponse : IRestResponse
         {
-            if (response.ResponseStatus != ResponseStatus.Completed)
+            if ((int)response.StatusCode < 400 && response.ResponseStatus != ResponseStatus.Completed)
             {
                 throw new StorageApiException(string.Format("Storage request {0} failed: {1}", response.Request.Resource,
                                                             response.ErrorMessage), response.ErrorException);
