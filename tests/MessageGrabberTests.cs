@@ -88,10 +88,10 @@ namespace Tests
             Assert.Equal("https://img.example/acme.png", first.Avatar);
             Assert.Equal(new[]
             {
-                "acme.example/tips|https://t.co/abc|48|64",
-                "#Recording|https://twitter.com/hashtag/Recording?src=hash|22|32",
-                "pic.example/1|https://t.co/pic|65|81",
-                "@helpdesk|https://twitter.com/helpdesk|38|47"
+                "acme.example/tips|https://t.co/abc|44|60",
+                "#Recording|https://twitter.com/hashtag/Recording?src=hash|18|28",
+                "pic.example/1|https://t.co/pic|61|77",
+                "@helpdesk|https://twitter.com/helpdesk|34|43"
             }, first.Links.Select(l => string.Join("|", l.Text, l.Url, l.StartIndex, l.StopIndex)));
             Assert.Equal(new DateTime(2018, 10, 11, 13, 0, 0), messages[1].CreationTime);
             Assert.Equal("#news", Assert.Single(messages[1].Links).Text);

@@ -71,6 +71,7 @@ namespace Tests
             ObsaDexFile file = Client(4096).UploadAsync(new MemoryStream(_data), "data.bin", 3).Result;
             Assert.Equal(_data, Download(file.ContentUrl));
             Assert.Equal(file.ContentUrl, Client().GetContentUri(file.Id).AbsoluteUri);
+            Assert.Empty(Download(Client().Upload(new MemoryStream(), "empty.bin").ContentUrl));
         }
 
         [Fact]
@@ -111,12 +112,21 @@ namespace Tests
         }
 
         [Fact]
-        public void RefusedRequestReportsItsStatus()
+        public void RefusedRequestsReportTheirStatusAndEndTheUpload()
         {
             _server.Dispose();
             _server = new StorageServer(_port, "other-token");
             var fault = Assert.Throws<StorageApiException>(() => Client().Upload(new MemoryStream(_data), "refused.bin"));
             Assert.Contains("401", fault.Message);
+
+            // The service goes away once the upload is created: every chunk fails and the upload ends.
+            _server.Dispose();
+            _server = new StorageServer(_port, Token);
+            var client = Client(100);
+            client.UploadProgressChanged += (s, e) => { if (e.BytesSent == 0) _server.Dispose(); };
+            var upload = Task.Run(() => client.Upload(new MemoryStream(_data), "cut.bin"));
+            var failed = Assert.Throws<AggregateException>(() => upload.Wait(TimeSpan.FromSeconds(30)));
+            Assert.IsType<UploadFailedException>(failed.Flatten().InnerExceptions[0]);
         }
 
         [Fact]

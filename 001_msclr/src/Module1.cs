@@ -3677,12 +3677,12 @@ internal partial class Module1
             }
             catch (OutOfMemoryException)
             {
-              // On out-of-memory a smaller reallocation is tried. end is rebased onto the new
-              // block by its distance from the old begin.
+              // On out-of-memory a smaller reallocation of two more entries is tried. end is rebased
+              // onto the new block by its distance from the old begin.
               IntPtr block = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4u + 8u)));
               end = (delegate*<void>*)((nint)block.ToPointer() - (nint)begin + (nint)end);
               begin = (delegate*<void>*)block.ToPointer();
-              *__pexit_list_size = *__pexit_list_size + 4u;
+              *__pexit_list_size = *__pexit_list_size + 2u;
             }
           }
           *end = func;

@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 namespace MessageGrabber
 {
     /// <summary>
-    /// One clickable span in a message; StartIndex and StopIndex come straight from the API's
-    /// entity indices.
+    /// One clickable span in a message; StartIndex and StopIndex are the API's entity indices,
+    /// moved onto the message's decoded text.
     /// </summary>
     [DataContract]
     public class Link

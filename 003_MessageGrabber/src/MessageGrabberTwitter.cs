@@ -150,7 +150,7 @@ namespace MessageGrabber
             foreach (Status status in statuses)
             {
                 // Text is HTML-decoded because the API escapes characters such as "&amp;"; link
-                // indices still refer to the undecoded text.
+                // indices refer to the undecoded text, so each is moved onto the decoded one.
                 Message convertedMessage = new Message
                 {
                     UniqueId = status.IdStr,
@@ -169,8 +169,8 @@ namespace MessageGrabber
                     {
                         Text = u.DisplayUrl,
                         Url = u.Url,
-                        StartIndex = u.Indices[0],
-                        StopIndex = u.Indices[1]
+                        StartIndex = DecodedIndex(status.Text, u.Indices[0]),
+                        StopIndex = DecodedIndex(status.Text, u.Indices[1])
                     });
                 }
 
@@ -181,8 +181,8 @@ namespace MessageGrabber
                     {
                         Text = string.Format("#{0}", h.Text),
                         Url = string.Format("https://twitter.com/hashtag/{0}?src=hash", h.Text),
-                        StartIndex = h.Indices[0],
-                        StopIndex = h.Indices[1]
+                        StartIndex = DecodedIndex(status.Text, h.Indices[0]),
+                        StopIndex = DecodedIndex(status.Text, h.Indices[1])
                     });
                 }
 
@@ -195,8 +195,8 @@ namespace MessageGrabber
                         {
                             Text = m.DisplayUrl,
                             Url = m.Url,
-                            StartIndex = m.Indices[0],
-                            StopIndex = m.Indices[1]
+                            StartIndex = DecodedIndex(status.Text, m.Indices[0]),
+                            StopIndex = DecodedIndex(status.Text, m.Indices[1])
                         });
                     }
                 }
@@ -208,14 +208,23 @@ namespace MessageGrabber
                     {
                         Text = string.Format("@{0}", u.ScreenName),
                         Url = string.Format("https://twitter.com/{0}", u.ScreenName),
-                        StartIndex = u.Indices[0],
-                        StopIndex = u.Indices[1]
+                        StartIndex = DecodedIndex(status.Text, u.Indices[0]),
+                        StopIndex = DecodedIndex(status.Text, u.Indices[1])
                     });
                 }
 
                 convertedMessages.Add(convertedMessage);
             }
             return convertedMessages;
+        }
+
+        /// <summary>
+        /// Moves an index into the API's HTML-escaped text onto the decoded text, e.g. 22 in
+        /// "Tips &amp;amp; tricks for #Recording" becomes 18.
+        /// </summary>
+        private static int DecodedIndex(string text, int index)
+        {
+            return HttpUtility.HtmlDecode(text.Substring(0, index)).Length;
         }
     }
 }

@@ -21,8 +21,8 @@ namespace WPFCommonControls
         #region Members
 
         /// <summary>
-        /// Every constructed picker is added to this shared list so that opening one can close all
-        /// the others.
+        /// Every loaded picker is in this shared list so that opening one can close all the others;
+        /// an unloaded picker leaves it, so the list does not keep it alive.
         /// </summary>
         private static readonly ObservableCollection<ColorPicker> Instances = new ObservableCollection<ColorPicker>();
         private Popup _popup;
@@ -133,7 +133,6 @@ namespace WPFCommonControls
 
         public ColorPicker()
         {
-            Instances.Add(this);
             // Each instance gets its own swatch list, so changing one picker's swatches leaves the
             // others alone.
             ColorSwatches = new ObservableCollection<Color>
@@ -167,6 +166,7 @@ namespace WPFCommonControls
 
         private void ColorPicker_Loaded(object sender, RoutedEventArgs e)
         {
+            Instances.Add(this);
             if (_popup != null)
             {
                 // This catches the drag end of any Thumb inside the popup. ColorSelected therefore
@@ -187,6 +187,7 @@ namespace WPFCommonControls
 
         private void ColorPicker_Unloaded(object sender, RoutedEventArgs e)
         {
+            Instances.Remove(this);
             if (_popup != null)
             {
                 // A new delegate for the same instance method compares equal, so this removes the
@@ -287,10 +288,9 @@ namespace WPFCommonControls
             Green = Color.G;
             Blue = Color.B;
             _shouldUpdateColor = true;
-            // This runs after the flag is restored, so it rebuilds Color from Hue, Saturation and
-            // Brightness as well as refreshing HueColor. If that rebuilt color differs from the
-            // current one, OnColorChanged runs again.
-            OnHueChanged();
+            // Only HueColor is refreshed; Color keeps the value set, alpha included, rather than
+            // being rebuilt from the rounded Hue, Saturation and Brightness.
+            UpdateHueColor();
         }
 
         /// <summary>
@@ -604,13 +604,13 @@ namespace WPFCommonControls
         private Rect AllMonitorExtents()
         {
             var screens = System.Windows.Forms.Screen.AllScreens;
-            // The origin is the top-left-most screen corner, and the width and height add up every
-            // screen's size. A single 1920x1080 screen at (0,0) gives Rect(0, 0, 1920, 1080).
+            // The smallest rectangle holding every screen. Two 1920x1080 screens side by side at
+            // (0,0) and (1920,0) give Rect(0, 0, 3840, 1080).
             var allMonitorExtents = new Rect(
                 screens.Min(x => x.Bounds.Left),
                 screens.Min(x => x.Bounds.Top),
-                screens.Sum(x => x.Bounds.Width),
-                screens.Sum(x => x.Bounds.Height));
+                screens.Max(x => x.Bounds.Right) - screens.Min(x => x.Bounds.Left),
+                screens.Max(x => x.Bounds.Bottom) - screens.Min(x => x.Bounds.Top));
             return allMonitorExtents;
         }
 
@@ -696,10 +696,10 @@ namespace WPFCommonControls
         {
             if (e.Key == Key.Escape)
             {
-                // Close runs FrozenWindowClosed straight away, which raises EyeDropperClosed and
-                // ColorSelected before the color below is restored.
-                _frozenWindow.Close();
+                // The color is restored first, because Close runs FrozenWindowClosed straight away,
+                // which raises EyeDropperClosed and ColorSelected.
                 Color = _previousColor;
+                _frozenWindow.Close();
             }
         }
 
@@ -733,6 +733,9 @@ namespace WPFCommonControls
                 System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
             var withGrid = ImageTools.DrawGridOnImage(scaledImage, 16, System.Drawing.Color.Gray, true);
             _eyeDropperMagnifier.Part_ImageHost.Source = withGrid.ConvertToImageSource();
+            bigImage.Dispose();
+            scaledImage.Dispose();
+            withGrid.Dispose();
         }
 
         private void FrozenWindowPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -749,11 +752,13 @@ namespace WPFCommonControls
             _frozenWindow.PreviewMouseLeftButtonUp -= FrozenWindowPreviewMouseLeftButtonUp;
             _frozenWindow.Closed -= FrozenWindowClosed;
             _eyeDropperMagnifier = null;
+            _screenBitmap.Dispose();
             _screenBitmap = null;
             _screenCopy = null;
             _frozenWindow = null;
             OnEyeDropperClosed();
-            // This is raised on every close, including one made with Escape.
+            // This is raised on every close, including one made with Escape, which has already
+            // put the previous color back.
             OnColorSelected();
         }
 

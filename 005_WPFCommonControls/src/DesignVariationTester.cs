@@ -35,6 +35,8 @@ namespace WPFCommonControls
         /// </summary>
         private void SplitTester_Loaded(object sender, RoutedEventArgs e)
         {
+            // A reload picks again, so the variation shown before is removed first.
+            RemoveVisualChild(_designVariationToDisplay);
             _designVariationToDisplay = GetDesignVariationToDisplay();
             AddVisualChild(_designVariationToDisplay);
             InvalidateMeasure();
@@ -55,36 +57,40 @@ namespace WPFCommonControls
         {
             // Every key down to the version key must already exist. GetRegistryKey throws instead
             // of creating them, which makes loading fail.
-            RegistryKey softwareKey = GetRegistryKey("Software");
-            RegistryKey obsadexKey = GetRegistryKey(softwareKey, "ObsaDex");
-            RegistryKey productKey = GetRegistryKey(obsadexKey, ProductName);
-            RegistryKey productVersionKey = GetRegistryKey(productKey, ProductVersion);
-            string keyName = "DesignVariant" + ExperimentName;
-            // With no ExperimentName the value name is just "DesignVariant", because concatenating
-            // null adds nothing.
-            var regKeyValue = productVersionKey.GetValue(keyName);
-            if (regKeyValue == null)
-                return null;
+            using (RegistryKey softwareKey = GetRegistryKey("Software"))
+            using (RegistryKey obsadexKey = GetRegistryKey(softwareKey, "ObsaDex"))
+            using (RegistryKey productKey = GetRegistryKey(obsadexKey, ProductName))
+            using (RegistryKey productVersionKey = GetRegistryKey(productKey, ProductVersion))
+            {
+                string keyName = "DesignVariant" + ExperimentName;
+                // With no ExperimentName the value name is just "DesignVariant", because concatenating
+                // null adds nothing.
+                var regKeyValue = productVersionKey.GetValue(keyName);
+                if (regKeyValue == null)
+                    return null;
 
-            var regValueKind = productVersionKey.GetValueKind(keyName);
-            // A value of another kind, or a stored name that matches no variation, yields null, so
-            // a new random pick is made and overwrites it.
-            if (regValueKind != RegistryValueKind.String)
-                return null;
+                var regValueKind = productVersionKey.GetValueKind(keyName);
+                // A value of another kind, or a stored name that matches no variation, yields null, so
+                // a new random pick is made and overwrites it.
+                if (regValueKind != RegistryValueKind.String)
+                    return null;
 
-            return GetVariantWithName((string)regKeyValue);
+                return GetVariantWithName((string)regKeyValue);
+            }
         }
 
         private void StoreDesignVariation(FrameworkElement designVariation)
         {
-            RegistryKey softwareKey = GetRegistryKey("Software");
-            RegistryKey obsaDexKey = GetRegistryKey(softwareKey, "ObsaDex");
-            RegistryKey productKey = GetRegistryKey(obsaDexKey, ProductName);
+            using (RegistryKey softwareKey = GetRegistryKey("Software"))
+            using (RegistryKey obsaDexKey = GetRegistryKey(softwareKey, "ObsaDex"))
+            using (RegistryKey productKey = GetRegistryKey(obsaDexKey, ProductName))
             // Only the version key is opened writable, since it is the only one written to.
-            RegistryKey productVersionKey = GetRegistryKey(productKey, ProductVersion, true);
-            string keyName = "DesignVariant" + ExperimentName;
-            productVersionKey.SetValue(keyName, GetVariationName(designVariation));
-            productVersionKey.Close();
+            using (RegistryKey productVersionKey = GetRegistryKey(productKey, ProductVersion, true))
+            {
+                string keyName = "DesignVariant" + ExperimentName;
+                productVersionKey.SetValue(keyName, GetVariationName(designVariation));
+                productVersionKey.Close();
+            }
         }
 
         private FrameworkElement GetRandomDesignVariation()

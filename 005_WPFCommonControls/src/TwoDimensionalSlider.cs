@@ -177,23 +177,23 @@ namespace WPFCommonControls
 
         /// <summary>
         /// Maps a pixel offset to a value: with XMaximum 255, XMinimum 0, width 200 and offset 50,
-        /// the value is 63.75; inverted, it is 191.25. The result is proportional to the range
-        /// width and does not add XMinimum, and coercion later clamps offsets outside the control.
+        /// the value is 63.75; inverted, it is 191.25. XMinimum is added, and coercion later clamps
+        /// offsets outside the control.
         /// </summary>
         protected double XValueFromXOffset(double horizontalOffset)
         {
             if (InvertX)
-                return (XDifference) * ((this.ActualWidth - horizontalOffset) / this.ActualWidth);
+                return XMinimum + (XDifference) * ((this.ActualWidth - horizontalOffset) / this.ActualWidth);
             else
-                return (XDifference) * (horizontalOffset / this.ActualWidth);
+                return XMinimum + (XDifference) * (horizontalOffset / this.ActualWidth);
         }
 
         protected double YValueFromYOffset(double verticalOffset)
         {
             if (InvertY)
-                return (YDifference) * ((this.ActualHeight - verticalOffset) / this.ActualHeight);
+                return YMinimum + (YDifference) * ((this.ActualHeight - verticalOffset) / this.ActualHeight);
             else
-                return (YDifference) * (verticalOffset / this.ActualHeight);
+                return YMinimum + (YDifference) * (verticalOffset / this.ActualHeight);
         }
 
         /// <summary>
@@ -202,12 +202,12 @@ namespace WPFCommonControls
         /// </summary>
         protected double XOffsetFromXValue(double xValue)
         {
-            return (this.ActualWidth * (xValue / (XDifference)));
+            return (this.ActualWidth * ((xValue - XMinimum) / (XDifference)));
         }
 
         protected double YOffsetFromYValue(double yValue)
         {
-            return (this.ActualHeight * (yValue / (YDifference)));
+            return (this.ActualHeight * ((yValue - YMinimum) / (YDifference)));
         }
     }
 }

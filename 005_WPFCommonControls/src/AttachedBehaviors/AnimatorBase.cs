@@ -36,6 +36,7 @@ namespace WPFCommonControls.AttachedBehaviors
         {
             base.OnDetaching();
             AttachedElement.LayoutUpdated -= AttachedElementLayoutUpdated;
+            AttachedElement.SizeChanged -= AttachedElementSizeChanged;
         }
         
         private void AttachedElementSizeChanged(object sender, SizeChangedEventArgs e)

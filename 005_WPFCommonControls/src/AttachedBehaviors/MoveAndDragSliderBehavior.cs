@@ -54,9 +54,9 @@ namespace WPFCommonControls.AttachedBehaviors
                 return;
             }
 
-            // Forward only while some element still holds mouse capture from the press that moved
-            // the thumb.
-            if (e.MouseDevice.Captured == null)
+            // Forward only while no element holds mouse capture: the slider handled the press that
+            // moved the thumb, so nothing captured it.
+            if (e.MouseDevice.Captured != null)
             {
                 return;
             }

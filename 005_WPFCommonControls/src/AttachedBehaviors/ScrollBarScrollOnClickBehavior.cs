@@ -90,6 +90,8 @@ namespace WPFCommonControls.AttachedBehaviors
                 }
             }
 
+            // Handled, so the bar's own track buttons do not page a second time.
+            e.Handled = true;
         }
     }
 }

@@ -56,8 +56,9 @@ namespace WPFCommonControls.AttachedBehaviors
             if (!IsSlaveSelector)
                 CurrentTheme = AvailableThemes.FirstOrDefault();
 
-            // Apply theme information to attached object and remove old theme
-            RemoveAllDictionariesBut(CurrentTheme);
+            // Apply theme information to attached object and remove old theme, also when the
+            // theme set in markup is unchanged and so raised no change callback
+            OnCurrentThemeChanged();
 
             // If a host element is available, sync themes with it
             SetupThemeSelectorHost();
@@ -77,11 +78,12 @@ namespace WPFCommonControls.AttachedBehaviors
         }
 
         /// <summary>
-        /// Runs on every Loaded, so an element loaded again subscribes a second handler to the host
-        /// event.
+        /// Runs on every Loaded; the handler on the previous host is removed first, so an element
+        /// loaded again is subscribed once, to its current host only.
         /// </summary>
         void SetupThemeSelectorHost()
         {
+            RemoveThemeSelectorHost();
             // IThemeSelectorHost is an interface the data context of a Window, UserControl, ... can implement to get themable
             _themeSelectorHost = _attachedElement.DataContext as IThemeSelectorHost;
 

@@ -11,7 +11,7 @@ namespace CaptureInterop.AudioDevices
         /// are queued per recording.
         /// </summary>
         private const uint MMSYSERR_NOERROR = 0;
-        private const uint WAVERR_SYNC = 4;
+        private const uint WAVERR_SYNC = 35;
         private const uint CALLBACK_EVENT = 0x00050000;
         private const ushort WAVE_FORMAT_PCM = 1;
         private const uint c_buffersNum = 15;
@@ -73,7 +73,7 @@ namespace CaptureInterop.AudioDevices
             // is 1 * 16 / 8 = 2 bytes.
             pWaveFormat->nAvgBytesPerSec = pWaveFormat->nSamplesPerSec * pWaveFormat->nChannels * pWaveFormat->wBitsPerSample / 8;
             pWaveFormat->nBlockAlign = (ushort)(pWaveFormat->nChannels * pWaveFormat->wBitsPerSample / 8);
-            pWaveFormat->cbSize = 22;
+            pWaveFormat->cbSize = 0;
             return pWaveFormat;
         }
 

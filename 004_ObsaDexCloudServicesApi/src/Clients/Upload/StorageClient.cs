@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using ObsaDex.CloudServices.Api.Apis.Upload;
 using ObsaDex.CloudServices.Api.Models;
@@ -314,15 +315,14 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 
 		/// <summary>
 		/// For example, 10 MiB with 4 MiB chunks gives three chunks of 4, 4 and 2 MiB. An exact
-		/// multiple makes the last chunk full size, and zero bytes gives a single chunk of size
-		/// ChunkSize.
+		/// multiple makes the last chunk full size, and zero bytes gives a single empty chunk.
 		/// </summary>
 		private List<ChunkMetadata> CalculateExpectedChunks(long totalBytes)
 		{
 			var numChunks = totalBytes / ChunkSize;
 			var lastChunkSize = ChunkSize;
 
-			if (totalBytes % ChunkSize != 0)
+			if (totalBytes % ChunkSize != 0 || totalBytes == 0)
 			{
 				numChunks += 1;
 				// The cast is safe because the remainder is smaller than ChunkSize, which is an
@@ -357,10 +357,15 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 			{
 				var uploadTasks = StartUploadThreads(chunkQueue, chunks.Count, chunksPerRequest);
 
-				// This is done on the current thread so that it can block while the chunkQueue is full.
-				EnqueueChunks(chunkQueue, fileId, stream, chunks);
-
-				Task.WaitAll(uploadTasks); // Wait for all api tasks to process the chunks
+				try
+				{
+					// This is done on the current thread so that it can block while the chunkQueue is full.
+					EnqueueChunks(chunkQueue, fileId, stream, chunks);
+				}
+				finally
+				{
+					Task.WaitAll(uploadTasks); // Wait for all api tasks to process the chunks before the queue is disposed
+				}
 			}
 		}
 
@@ -379,11 +384,11 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 				Task task;
 				if (chunksPerRequest == 1)
 				{
-					task = new Task(() => UploadChunks(chunkQueue));
+					task = new Task(() => CompleteAddingOnFailure(chunkQueue, () => UploadChunks(chunkQueue)));
 				}
 				else
 				{
-					task = new Task(() => UploadChunksMultiple(chunkQueue, chunksPerRequest));
+					task = new Task(() => CompleteAddingOnFailure(chunkQueue, () => UploadChunksMultiple(chunkQueue, chunksPerRequest)));
 				}
 
 				uploadTasks.Add(task);
@@ -391,6 +396,23 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 			}
 
 			return uploadTasks.ToArray();
+		}
+
+		/// <summary>
+		/// Runs one upload worker. A failed worker marks the queue complete, so the producer stops
+		/// instead of blocking on a full queue that no worker drains any more.
+		/// </summary>
+		private static void CompleteAddingOnFailure(BlockingCollection<ChunkData> chunkQueue, Action upload)
+		{
+			try
+			{
+				upload();
+			}
+			catch
+			{
+				chunkQueue.CompleteAdding();
+				throw;
+			}
 		}
 
 		/// <summary>
@@ -402,18 +424,24 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 		/// <param name="chunks">The chunks to read from the given stream</param>
 		private void EnqueueChunks(BlockingCollection<ChunkData> chunkQueue, string fileId, Stream stream, IEnumerable<ChunkMetadata> chunks)
 		{
-			// The stream stays open for the retry rounds; its owner disposes it. When reading
-			// fails, CompleteAdding is skipped, so worker tasks keep polling an open queue.
-			foreach (var chunk in chunks)
+			// The stream stays open for the retry rounds; its owner disposes it.
+			try
 			{
-				// Seeking by index means a missing-chunk list can be sparse and in any order.
-				stream.Seek((long)chunk.Index * ChunkSize, SeekOrigin.Begin);
+				foreach (var chunk in chunks)
+				{
+					// Seeking by index means a missing-chunk list can be sparse and in any order.
+					stream.Seek((long)chunk.Index * ChunkSize, SeekOrigin.Begin);
 
-				var chunkBytes = ReadBytes(stream, chunk.SizeInBytes);
+					var chunkBytes = ReadBytes(stream, chunk.SizeInBytes);
 
-				chunkQueue.Add(new ChunkData(fileId, chunk.Index, chunkBytes));
+					chunkQueue.Add(new ChunkData(fileId, chunk.Index, chunkBytes));
+				}
 			}
-			chunkQueue.CompleteAdding();
+			finally
+			{
+				// Also when reading fails, so the worker tasks stop once the queue is empty.
+				chunkQueue.CompleteAdding();
+			}
 		}
 
 		private void UploadChunksMultiple(BlockingCollection<ChunkData> chunkQueue, uint maxChunksPerRequest)
@@ -448,10 +476,9 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 
 				UploadMultipleChunks(_obsadexStorageApi, chunksToUpload);
 
-				// Several workers update _bytesSent without synchronisation, so reported progress
-				// can miss some increments.
-				_bytesSent = _bytesSent + bytesInRequest;
-				OnUploadProgressChanged(new UploadProgressEventArgs(_fileName, _totalBytes, _bytesSent));
+				// Several workers update _bytesSent, so each adds to it atomically.
+				var bytesSent = Interlocked.Add(ref _bytesSent, bytesInRequest);
+				OnUploadProgressChanged(new UploadProgressEventArgs(_fileName, _totalBytes, bytesSent));
 			}
 		}
 
@@ -467,8 +494,8 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 				{
 					UploadChunk(_obsadexStorageApi, chunk);
 
-					_bytesSent = _bytesSent + chunk.Size;
-					OnUploadProgressChanged(new UploadProgressEventArgs(_fileName, _totalBytes, _bytesSent));
+					var bytesSent = Interlocked.Add(ref _bytesSent, chunk.Size);
+					OnUploadProgressChanged(new UploadProgressEventArgs(_fileName, _totalBytes, bytesSent));
 				}
 			}
 		}
