@@ -35,13 +35,13 @@ namespace MessageGrabber
 
             // Authentication runs in the constructor, so creating an instance makes a network call
             // and throws if the credentials are rejected.
-            Authencticate();
+            Authenticate();
         }
 
         /// <summary>
         /// Authenticate into Twitter using supplied keys
         /// </summary>
-        private void Authencticate()
+        private void Authenticate()
         {
             // Key and secret are percent-escaped before joining with a colon, so a colon inside
             // either value cannot split the pair wrongly.
@@ -162,7 +162,7 @@ namespace MessageGrabber
                     Links = new List<Link>()
                 };
 
-                // embding url's
+                // embedding urls
                 foreach (UrlData u in status.Entities.Urls)
                 {
                     convertedMessage.Links.Add(new Link
