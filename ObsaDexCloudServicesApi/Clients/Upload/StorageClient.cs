@@ -34,7 +34,7 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 		/// 4 * 16 = 64 chunks, which is the upper bound on queue capacity no matter how many
 		/// threads are configured.
 		/// </summary>
-		public static readonly int DefaultMaxQueuedChunks = 4 * (MaxNumChunksPerRequest);
+		public static readonly int DefaultMaxQueuedChunks = DefaultNumUploadThreads * MaxNumChunksPerRequest;
 
 		private int _chunkSize;
 		public int ChunkSize
@@ -180,7 +180,7 @@ namespace ObsaDex.CloudServices.Api.Clients.Upload
 
 			// With the default of 3, there are at most three upload-and-complete rounds. Any
 			// exception other than MissingChunksException leaves the loop straight away.
-			for (var try_i = 0; try_i < MaxUploadRetries; try_i++)
+			for (var attempt = 0; attempt < MaxUploadRetries; attempt++)
 			{
 				UploadChunks(fileId, stream, chunksToUpload, chunksPerRequest);
 
