@@ -243,8 +243,8 @@ namespace WPFCommonControls
                 new Point((targetSize.Width - popupSize.Width) / 2 - 2, -(popupSize.Height + targetSize.Height / 2)),
                 PopupPrimaryAxis.Vertical);
 
-            CustomPopupPlacement[] ttplaces = { primaryPlace, secondPlace };
-            return ttplaces;
+            CustomPopupPlacement[] placements = { primaryPlace, secondPlace };
+            return placements;
         }
         #endregion
 
@@ -473,9 +473,7 @@ namespace WPFCommonControls
         {
             // Full saturation and brightness give the pure color of the current hue, which is used
             // as the base of the saturation and brightness area.
-            var huecolor = new HSBColor(Hue, 255, 255);
-            var result = huecolor.Color.ConvertToMediaColor();            
-            HueColor = new SolidColorBrush(result);      
+            HueColor = new SolidColorBrush(new HSBColor(Hue, 255, 255).Color.ConvertToMediaColor());
         }
 
         /// <summary>

@@ -26,14 +26,14 @@ namespace WPFCommonControls
         {
             Variations = new ObservableCollection<FrameworkElement>();
 
-            Loaded += SplitTester_Loaded;
+            Loaded += DesignVariationTester_Loaded;
         }
 
         /// <summary>
         /// Runs on Loaded so that ProductName, ProductVersion, ExperimentName and the XAML content
         /// are already set.
         /// </summary>
-        private void SplitTester_Loaded(object sender, RoutedEventArgs e)
+        private void DesignVariationTester_Loaded(object sender, RoutedEventArgs e)
         {
             // A reload picks again, so the variation shown before is removed first.
             RemoveVisualChild(_designVariationToDisplay);
@@ -58,8 +58,8 @@ namespace WPFCommonControls
             // Every key down to the version key must already exist. GetRegistryKey throws instead
             // of creating them, which makes loading fail.
             using (RegistryKey softwareKey = GetRegistryKey("Software"))
-            using (RegistryKey obsadexKey = GetRegistryKey(softwareKey, "ObsaDex"))
-            using (RegistryKey productKey = GetRegistryKey(obsadexKey, ProductName))
+            using (RegistryKey obsaDexKey = GetRegistryKey(softwareKey, "ObsaDex"))
+            using (RegistryKey productKey = GetRegistryKey(obsaDexKey, ProductName))
             using (RegistryKey productVersionKey = GetRegistryKey(productKey, ProductVersion))
             {
                 string keyName = "DesignVariant" + ExperimentName;

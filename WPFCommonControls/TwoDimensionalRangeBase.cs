@@ -152,11 +152,11 @@ namespace WPFCommonControls
         private static void OnXValueChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             TwoDimensionalRangeBase rangeBase = (TwoDimensionalRangeBase)sender;
-            RoutedPropertyChangedEventArgs<double> event2 = new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue)
+            RoutedPropertyChangedEventArgs<double> changedArgs = new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue)
             {
                 RoutedEvent = TwoDimensionalRangeBase.XValueChangedEvent
             };
-            rangeBase.RaiseEvent(event2);
+            rangeBase.RaiseEvent(changedArgs);
             rangeBase.OnXValueChanged((double)e.OldValue, (double)e.NewValue);
         }
 
@@ -211,10 +211,10 @@ namespace WPFCommonControls
         private static object CoerceYMaximum(DependencyObject sender, object value)
         {
             TwoDimensionalRangeBase source = (TwoDimensionalRangeBase)sender;
-            double YMinimum = source.YMinimum;
-            if ((double)value < YMinimum)
+            double yMinimum = source.YMinimum;
+            if ((double)value < yMinimum)
             {
-                return YMinimum;
+                return yMinimum;
             }
             return value;
         }
@@ -271,11 +271,11 @@ namespace WPFCommonControls
         private static void OnYValueChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             TwoDimensionalRangeBase rangeBase = (TwoDimensionalRangeBase)sender;
-            RoutedPropertyChangedEventArgs<double> event2 = new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue)
+            RoutedPropertyChangedEventArgs<double> changedArgs = new RoutedPropertyChangedEventArgs<double>((double)e.OldValue, (double)e.NewValue)
             {
                 RoutedEvent = TwoDimensionalRangeBase.YValueChangedEvent
             };
-            rangeBase.RaiseEvent(event2);
+            rangeBase.RaiseEvent(changedArgs);
             rangeBase.OnYValueChanged((double)e.OldValue, (double)e.NewValue);
         }
         protected virtual void OnYValueChanged(double oldYValue, double newYValue)

@@ -6,10 +6,6 @@ using System.Windows.Media.Animation;
 
 namespace WPFCommonControls.AttachedBehaviors
 {
-    using System ;
-    using System.Windows;
-    using System.Windows.Media;
-    using System.Windows.Media.Animation;
     using System.Windows.Interactivity;
     
     /// <summary>
@@ -151,7 +147,7 @@ namespace WPFCommonControls.AttachedBehaviors
             }
 
             // remember the top/left location for next time.
-            element.SetValue(SavedLocationProperty, (Point)newRelativeLocation);
+            element.SetValue(SavedLocationProperty, newRelativeLocation);
         }
 
         protected static bool AreReallyClose( Point p1, Point p2)

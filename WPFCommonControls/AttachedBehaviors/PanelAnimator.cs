@@ -4,10 +4,6 @@ using System.Windows.Controls;
 
 namespace WPFCommonControls.AttachedBehaviors
 {
-    using System ;
-    using System.Windows;
-    using System.Windows.Controls;
-    
     /// <summary>
     /// Slides every child of the panel from its old layout position to its new one whenever layout
     /// updates.

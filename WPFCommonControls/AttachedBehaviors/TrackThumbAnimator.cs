@@ -3,9 +3,7 @@ using System.Windows.Controls.Primitives;
 
 namespace WPFCommonControls.AttachedBehaviors
 {
-    using System ;
     using System.Windows.Controls;
-    using System.Windows.Controls.Primitives;
 
     /// <summary>
     /// Slides a Track's thumb to its new position after each layout pass, for example when the
