@@ -31,9 +31,9 @@ public partial class ManagedProfile
             {
                 return;
             }
-            _Name = Module1.StringFromAtlString((NativeCounterHandle*)(profile + 52));
+            _Name = Module1.StringFromAtlString((CString*)(profile + 52));
             _captureMode = (CaptureMode)(*(int*)(profile + 8));
-            std.gz* outputs = (std.gz*)(profile + 12);
+            std.GuidVector* outputs = (std.GuidVector*)(profile + 12);
             var outputIds = new List<Guid>();
             for (uint index = 0; index < Module1.GetVectorSize(outputs); index++)
             {
@@ -99,16 +99,16 @@ public partial class ManagedProfile
         byte* profileId = stackalloc byte[4];
         fixed (char* chars = _ProfileId ?? "")
         {
-            Module1.ConstructStringFromChars((NativeCounterHandle*)profileId, chars);
+            Module1.ConstructStringFromChars((CString*)profileId, chars);
         }
         try
         {
-            var getProfile = (delegate* unmanaged[Thiscall]<IProfileManager*, NativeCounterHandle*, CSimpleProfile*, byte>)(*(void***)_pProfileManager)[0];
-            return getProfile(_pProfileManager, (NativeCounterHandle*)profileId, profile) != 0;
+            var getProfile = (delegate* unmanaged[Thiscall]<IProfileManager*, CString*, CSimpleProfile*, byte>)(*(void***)_pProfileManager)[0];
+            return getProfile(_pProfileManager, (CString*)profileId, profile) != 0;
         }
         finally
         {
-            Module1.ReleaseString((NativeCounterHandle*)profileId);
+            Module1.ReleaseString((CString*)profileId);
         }
     }
 
@@ -123,7 +123,7 @@ public partial class ManagedProfile
         {
             foreach (int offset in new[] { 4, 52, 56, 60 })
             {
-                Module1.ConstructStringFromChars((NativeCounterHandle*)(profile + offset), empty);
+                Module1.ConstructStringFromChars((CString*)(profile + offset), empty);
             }
         }
     }
@@ -132,9 +132,9 @@ public partial class ManagedProfile
     {
         foreach (int offset in new[] { 4, 52, 56, 60 })
         {
-            Module1.ReleaseString((NativeCounterHandle*)(profile + offset));
+            Module1.ReleaseString((CString*)(profile + offset));
         }
-        Module1.ReleaseVectorBase((std.gz*)(profile + 12));
-        Module1.DestroyHandleVector((std.ha*)(profile + 28));
+        Module1.ReleaseVectorBase((std.GuidVector*)(profile + 12));
+        Module1.DestroyHandleVector((std.StringVector*)(profile + 28));
     }
 }

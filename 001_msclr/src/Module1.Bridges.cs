@@ -16,7 +16,7 @@ internal partial class Module1
 
   [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
   [return: MarshalAs(UnmanagedType.U1)]
-  private unsafe delegate bool OneClickGroupRemoval(COneClick* self, NativeCounterHandle* strGroupID);
+  private unsafe delegate bool OneClickGroupRemoval(COneClick* self, CString* strGroupID);
 
   [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
   private unsafe delegate void OneClickSwitch(COneClick* self, [MarshalAs(UnmanagedType.U1)] bool value);
@@ -68,12 +68,12 @@ internal partial class Module1
   /// COneClick's constructor: the IOneClick vtable at 0 points at the COneClick functions, and the
   /// new one-click window is rooted at 4 and at 12, where those functions read it.
   /// </summary>
-  internal static unsafe COneClick* aml(COneClick* self)
+  internal static unsafe COneClick* ConstructOneClick(COneClick* self)
   {
     *(void***)self = GetVtable(OneClickFunctions, ref _oneClickVtable);
     OneClickWindow window = new OneClickWindow();
-    InitGcHandleOneClick((msclr.hb*)((nint)self + 4), window);
-    InitGcHandleWindow((hj*)((nint)self + 12), window);
+    InitGcHandleOneClick((msclr.OneClickWindowAutoRoot*)((nint)self + 4), window);
+    InitGcHandleWindow((OneClickWindowRoot*)((nint)self + 12), window);
     return self;
   }
 
@@ -82,12 +82,12 @@ internal partial class Module1
   /// (its proxy's handle at 8), and the last recording area handed on by the UI at 12: left, top,
   /// right and bottom, then the monitor at 28.
   /// </summary>
-  internal static unsafe ManagedRecorderUI* avh(ManagedRecorderUI* self, NativeCounterHandle* strLanguageCode, [MarshalAs(UnmanagedType.U1)] bool bVideoFeatureAvailable)
+  internal static unsafe ManagedRecorderUI* ConstructManagedRecorderUI(ManagedRecorderUI* self, CString* strLanguageCode, [MarshalAs(UnmanagedType.U1)] bool bVideoFeatureAvailable)
   {
     RecordingUI recorder = new RecordingUI(StringFromAtlString(strLanguageCode), bVideoFeatureAvailable);
-    InitRecordingHandle((jt*)self, recorder);
-    InitProxyHandle((ju*)((nint)self + 8));
-    ManagedRecorderUI.delegate_proxy_type proxy = GetOrCreateDelegateProxy((msclr.delegate_map.@internal.js*)((nint)self + 4), self);
+    InitRecordingHandle((RecordingUIRoot*)self, recorder);
+    InitProxyHandle((DelegateProxyRoot*)((nint)self + 8));
+    ManagedRecorderUI.delegate_proxy_type proxy = GetOrCreateDelegateProxy((msclr.delegate_map.@internal.DelegateProxyFactory*)((nint)self + 4), self);
     recorder.RecordingAreaResized += proxy.ResizeEventManagedCallback;
     return self;
   }
@@ -96,26 +96,26 @@ internal partial class Module1
   /// ManagedRecorderUI's destructor: the proxy is unhooked and detached, so a late event cannot reach
   /// freed memory, and both handles are freed.
   /// </summary>
-  internal static unsafe void avi(ManagedRecorderUI* self)
+  internal static unsafe void DestroyManagedRecorderUI(ManagedRecorderUI* self)
   {
-    ju* proxySlot = (ju*)((nint)self + 8);
+    DelegateProxyRoot* proxySlot = (DelegateProxyRoot*)((nint)self + 8);
     ManagedRecorderUI.delegate_proxy_type proxy = GetProxyTarget(proxySlot);
     if (proxy != null)
     {
-      GetRecordingUITarget((jt*)self).RecordingAreaResized -= proxy.ResizeEventManagedCallback;
+      GetRecordingUITarget((RecordingUIRoot*)self).RecordingAreaResized -= proxy.ResizeEventManagedCallback;
       proxy.detach();
     }
     FreeProxyHandle(proxySlot);
-    FreeRecordingHandle((jt*)self);
+    FreeRecordingHandle((RecordingUIRoot*)self);
   }
 
   /// <summary>
   /// Hands the engine the user's audio choices from the recorder window: the selected device's name
   /// and whether the microphone and the system audio are muted.
   /// </summary>
-  internal static unsafe void avn(ManagedRecorderUI* self, NativeCounterHandle* strSelectedAudioDeviceName, bool* bMuteMic, bool* bMuteSystemAudio)
+  internal static unsafe void GetAudioSelection(ManagedRecorderUI* self, CString* strSelectedAudioDeviceName, bool* bMuteMic, bool* bMuteSystemAudio)
   {
-    RecordingUI recorder = GetRecordingUITarget((jt*)self);
+    RecordingUI recorder = GetRecordingUITarget((RecordingUIRoot*)self);
     string name = recorder.SelectedAudioDeviceName ?? "";
     fixed (char* chars = name)
     {
@@ -135,7 +135,7 @@ internal partial class Module1
     bool constructed = false;
     try
     {
-      CUnmanagedTutorial* tutorial = memory != null ? bbh(memory) : null;
+      CUnmanagedTutorial* tutorial = memory != null ? ConstructTutorial(memory) : null;
       constructed = true;
       return (ManagedTutorial*)tutorial;
     }
@@ -152,23 +152,23 @@ internal partial class Module1
   /// CUnmanagedTutorial's constructor: the vtable at 0, and a new instruction page rooted at 4, where
   /// ShowTutorialDialog reads it.
   /// </summary>
-  internal static unsafe CUnmanagedTutorial* bbh(CUnmanagedTutorial* self)
+  internal static unsafe CUnmanagedTutorial* ConstructTutorial(CUnmanagedTutorial* self)
   {
     *(void***)self = GetVtable(TutorialFunctions, ref _tutorialVtable);
-    InitInstructionPage((iw*)((nint)self + 4), new InstructionPage());
+    InitInstructionPage((InstructionPageRoot*)((nint)self + 4), new InstructionPage());
     return self;
   }
 
   /// <summary>CUnmanagedTutorial's destructor: frees the instruction page's handle at 4.</summary>
-  internal static unsafe void bbi(CUnmanagedTutorial* self)
+  internal static unsafe void DestroyTutorial(CUnmanagedTutorial* self)
   {
-    FreeInstructionPage((iw*)((nint)self + 4));
+    FreeInstructionPage((InstructionPageRoot*)((nint)self + 4));
   }
 
   /// <summary>
   /// Hands a resize of the recording area to the native recorder: it is stored in the native object,
   /// where the engine reads it. The offsets (the area at 12, the monitor at 28) are assumed, as for
-  /// avh's layout.
+  /// ConstructManagedRecorderUI's layout.
   /// </summary>
   internal static unsafe void ResizeEventNative(ManagedRecorderUI* target, System.Drawing.Rectangle area, int monitor)
   {

@@ -19,19 +19,19 @@ internal partial class Module1
     return AllocateMemory(count * elementSize);
   }
 
-  internal static unsafe char* alz(uint _Count, int _Hint)
+  internal static unsafe char* AllocateWideChars(uint _Count, int _Hint)
   {
     return (char*)AllocateElements(_Count, 2u);
   }
 
-  internal static unsafe _GUID* aph(uint _Count, int _Hint)
+  internal static unsafe _GUID* AllocateGuids(uint _Count, int _Hint)
   {
     return (_GUID*)AllocateElements(_Count, 16u);
   }
 
-  internal static unsafe NativeCounterHandle* apj(uint _Count, int _Hint)
+  internal static unsafe CString* AllocateStrings(uint _Count, int _Hint)
   {
-    return (NativeCounterHandle*)AllocateElements(_Count, 4u);
+    return (CString*)AllocateElements(_Count, 4u);
   }
 
   private static unsafe char* GetWideStringBuffer(NativeWideString* self)
@@ -43,7 +43,7 @@ internal partial class Module1
   /// wstring::assign(right, position, count): takes at most count characters of right from position
   /// on. A position past right's end is an out_of_range error.
   /// </summary>
-  internal static unsafe NativeWideString* alf(NativeWideString* self, NativeWideString* _Right, uint _Roff, uint _Count)
+  internal static unsafe NativeWideString* AssignWideString(NativeWideString* self, NativeWideString* _Right, uint _Roff, uint _Count)
   {
     uint rightSize = GetSmallStringSize(_Right);
     if (rightSize < _Roff)
@@ -60,7 +60,7 @@ internal partial class Module1
       // The old characters are replaced, so the old buffer is freed before a larger one is taken.
       ResetSmallString(self);
       uint capacity = count | 7u;
-      *(char**)self = alz(capacity + 1u, 0);
+      *(char**)self = AllocateWideChars(capacity + 1u, 0);
       *(int*)((nint)self + 20) = (int)capacity;
     }
     MoveWideChars(GetWideStringBuffer(self), GetWideStringBuffer(_Right) + _Roff, count);
@@ -73,7 +73,7 @@ internal partial class Module1
   /// 56 and 60, the GUID vector at 12 and the string vector at 28.
   /// </summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool amf(CaptureInterop.CSimpleProfile* self, CaptureInterop.CSimpleProfile* other)
+  internal static unsafe bool ProfilesEqual(CaptureInterop.CSimpleProfile* self, CaptureInterop.CSimpleProfile* other)
   {
     foreach (int offset in new[] { 0, 8, 44, 48 })
     {
@@ -84,13 +84,13 @@ internal partial class Module1
     }
     foreach (int offset in new[] { 4, 52, 56, 60 })
     {
-      if (!StringsEqual((NativeCounterHandle*)((nint)self + offset), (NativeCounterHandle*)((nint)other + offset)))
+      if (!StringsEqual((CString*)((nint)self + offset), (CString*)((nint)other + offset)))
       {
         return false;
       }
     }
-    std.gz* guids = (std.gz*)((nint)self + 12);
-    std.gz* otherGuids = (std.gz*)((nint)other + 12);
+    std.GuidVector* guids = (std.GuidVector*)((nint)self + 12);
+    std.GuidVector* otherGuids = (std.GuidVector*)((nint)other + 12);
     uint guidCount = GetVectorSize(guids);
     if (guidCount != GetVectorSize(otherGuids))
     {
@@ -103,8 +103,8 @@ internal partial class Module1
         return false;
       }
     }
-    std.ha* strings = (std.ha*)((nint)self + 28);
-    std.ha* otherStrings = (std.ha*)((nint)other + 28);
+    std.StringVector* strings = (std.StringVector*)((nint)self + 28);
+    std.StringVector* otherStrings = (std.StringVector*)((nint)other + 28);
     uint stringCount = GetHandleVectorSize(strings);
     if (stringCount != GetHandleVectorSize(otherStrings))
     {
@@ -120,39 +120,39 @@ internal partial class Module1
     return true;
   }
 
-  private static unsafe bool StringsEqual(NativeCounterHandle* self, NativeCounterHandle* other)
+  private static unsafe bool StringsEqual(CString* self, CString* other)
   {
-    return StringEqualsChars(self, GetStringPointer((ATL.hp*)other));
+    return StringEqualsChars(self, GetStringPointer((ATL.CSimpleStringT*)other));
   }
 
   /// <summary>
   /// vector&lt;CString&gt;::operator=: assigns over the live strings, constructs the rest in spare
   /// capacity, or destroys everything and copies into a block of exactly the source's size.
   /// </summary>
-  internal static unsafe std.ha* amv(std.ha* self, std.ha* _Right)
+  internal static unsafe std.StringVector* AssignStringVector(std.StringVector* self, std.StringVector* _Right)
   {
     if (self == _Right)
     {
       return self;
     }
     OrphanAllIterators((std._Container_base0*)self);
-    NativeCounterHandle* rightBegin = *(NativeCounterHandle**)_Right;
-    NativeCounterHandle* rightEnd = *(NativeCounterHandle**)((nint)_Right + 4);
-    NativeCounterHandle* begin = *(NativeCounterHandle**)self;
-    NativeCounterHandle* end = *(NativeCounterHandle**)((nint)self + 4);
+    CString* rightBegin = *(CString**)_Right;
+    CString* rightEnd = *(CString**)((nint)_Right + 4);
+    CString* begin = *(CString**)self;
+    CString* end = *(CString**)((nint)self + 4);
     uint newCount = GetHandleVectorSize(_Right);
     uint oldCount = GetHandleVectorSize(self);
     if (newCount <= oldCount)
     {
-      NativeCounterHandle* newEnd = AssignStrings(rightBegin, rightEnd, begin);
+      CString* newEnd = AssignStrings(rightBegin, rightEnd, begin);
       DestroyStringRange(self, newEnd, end);
-      *(NativeCounterHandle**)((nint)self + 4) = newEnd;
+      *(CString**)((nint)self + 4) = newEnd;
     }
     else if (newCount <= GetHandleVectorCapacity(self))
     {
-      NativeCounterHandle* middle = (NativeCounterHandle*)((nint)rightBegin + (nint)(oldCount * 4u));
+      CString* middle = (CString*)((nint)rightBegin + (nint)(oldCount * 4u));
       AssignStrings(rightBegin, middle, begin);
-      *(NativeCounterHandle**)((nint)self + 4) = UninitCopyHandleRange(self, middle, rightEnd, end);
+      *(CString**)((nint)self + 4) = UninitCopyHandleRange(self, middle, rightEnd, end);
     }
     else
     {
@@ -161,16 +161,16 @@ internal partial class Module1
       {
         throw new ArgumentException("vector<T> too long");
       }
-      NativeCounterHandle* block = apj(newCount, 0);
-      *(NativeCounterHandle**)self = block;
-      *(NativeCounterHandle**)((nint)self + 4) = block;
-      *(NativeCounterHandle**)((nint)self + 8) = (NativeCounterHandle*)((nint)block + (nint)(newCount * 4u));
-      *(NativeCounterHandle**)((nint)self + 4) = UninitCopyHandleRange(self, rightBegin, rightEnd, block);
+      CString* block = AllocateStrings(newCount, 0);
+      *(CString**)self = block;
+      *(CString**)((nint)self + 4) = block;
+      *(CString**)((nint)self + 8) = (CString*)((nint)block + (nint)(newCount * 4u));
+      *(CString**)((nint)self + 4) = UninitCopyHandleRange(self, rightBegin, rightEnd, block);
     }
     return self;
   }
 
-  private static unsafe NativeCounterHandle* AssignStrings(NativeCounterHandle* first, NativeCounterHandle* last, NativeCounterHandle* destination)
+  private static unsafe CString* AssignStrings(CString* first, CString* last, CString* destination)
   {
     for (; first != last; first++, destination++)
     {
@@ -182,7 +182,7 @@ internal partial class Module1
   /// <summary>
   /// vector&lt;GUID&gt;::clear: GUIDs need no destruction, so the end moves back to the begin.
   /// </summary>
-  internal static unsafe void anf(std.gz* self)
+  internal static unsafe void ClearGuidVector(std.GuidVector* self)
   {
     *(int*)((nint)self + 4) = *(int*)self;
   }
@@ -192,7 +192,7 @@ internal partial class Module1
   /// many GUIDs. Returns false for a count of 0; a count past the maximum is a length_error.
   /// </summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool ang(std.gz* self, uint _Capacity)
+  internal static unsafe bool AllocateGuidVector(std.GuidVector* self, uint _Capacity)
   {
     ResetVectorBase(self);
     if (_Capacity == 0)
@@ -203,7 +203,7 @@ internal partial class Module1
     {
       throw new ArgumentException("vector<T> too long");
     }
-    _GUID* block = AllocateHcArray((NativeHandleCopier*)((nint)self + 12), _Capacity);
+    _GUID* block = AllocateGuidArray((GuidAllocator*)((nint)self + 12), _Capacity);
     *(_GUID**)self = block;
     *(_GUID**)((nint)self + 4) = block;
     *(_GUID**)((nint)self + 8) = (_GUID*)((nint)block + (nint)(_Capacity * 16u));
@@ -211,36 +211,36 @@ internal partial class Module1
   }
 
   /// <summary>std::copy over GUIDs: returns the end of the written range.</summary>
-  internal static unsafe _GUID* aoz(_GUID* _First, _GUID* _Last, _GUID* _Dest)
+  internal static unsafe _GUID* CopyGuids(_GUID* _First, _GUID* _Last, _GUID* _Dest)
   {
     uint bytes = (uint)((nint)_Last - (nint)_First);
     memmove(_Dest, _First, bytes);
     return (_GUID*)((nint)_Dest + (nint)bytes);
   }
 
-  internal static unsafe _GUID* apw(std.gt _First, std.gt _Last, _GUID* _Dest, NativeHandleCopier* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
+  internal static unsafe _GUID* UninitializedCopyGuidIteratorRange(std.GuidVectorIterator _First, std.GuidVectorIterator _Last, _GUID* _Dest, GuidAllocator* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
   {
-    return apx(*(_GUID**)&_First, *(_GUID**)&_Last, _Dest, _Al, _Cat);
+    return UninitializedCopyGuidRange(*(_GUID**)&_First, *(_GUID**)&_Last, _Dest, _Al, _Cat);
   }
 
   /// <summary>Copies GUIDs into raw memory: returns the end of the written range.</summary>
-  internal static unsafe _GUID* apx(_GUID* _First, _GUID* _Last, _GUID* _Dest, NativeHandleCopier* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
+  internal static unsafe _GUID* UninitializedCopyGuidRange(_GUID* _First, _GUID* _Last, _GUID* _Dest, GuidAllocator* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
   {
-    return aoz(_First, _Last, _Dest);
+    return CopyGuids(_First, _Last, _Dest);
   }
 
-  internal static unsafe NativeCounterHandle* apz(std.gu _First, std.gu _Last, NativeCounterHandle* _Dest, NativeRefCopier* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
+  internal static unsafe CString* UninitializedCopyStringIteratorRange(std.StringVectorIterator _First, std.StringVectorIterator _Last, CString* _Dest, StringAllocator* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
   {
-    return aqa(*(NativeCounterHandle**)&_First, *(NativeCounterHandle**)&_Last, _Dest, _Al, _Cat);
+    return UninitializedCopyStringRange(*(CString**)&_First, *(CString**)&_Last, _Dest, _Al, _Cat);
   }
 
   /// <summary>
   /// Copy-constructs CStrings into raw memory; if one copy fails, the strings already made are
   /// released before the error goes on.
   /// </summary>
-  internal static unsafe NativeCounterHandle* aqa(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeCounterHandle* _Dest, NativeRefCopier* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
+  internal static unsafe CString* UninitializedCopyStringRange(CString* _First, CString* _Last, CString* _Dest, StringAllocator* _Al, std._Nonscalar_ptr_iterator_tag _Cat)
   {
-    NativeCounterHandle* next = _Dest;
+    CString* next = _Dest;
     try
     {
       for (; _First != _Last; _First++, next++)
@@ -262,7 +262,7 @@ internal partial class Module1
   /// size takes a larger block (by the growth step, or by an eighth of the size between 4 and 1024
   /// when the step is 0) and moves the elements over.
   /// </summary>
-  internal static unsafe void baj(tw* self, int nNewSize, int nGrowBy)
+  internal static unsafe void SetAudioDeviceArraySize(AudioDeviceArray* self, int nNewSize, int nGrowBy)
   {
     if (nNewSize < 0)
     {

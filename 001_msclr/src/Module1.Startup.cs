@@ -13,43 +13,43 @@ internal partial class Module1
   internal static uint __native_vcclrit_reason = uint.MaxValue;
   internal static __enative_startup_state __native_startup_state;
   /// <summary>Per-process initializers have run.</summary>
-  internal static bool aix;
+  internal static bool InitializedPerProcess;
   /// <summary>The default application domain has been entered.</summary>
-  internal static bool aiy;
+  internal static bool EnteredDefaultAppDomain;
   /// <summary>Native initializers have run.</summary>
-  internal static bool aiz;
+  internal static bool InitializedNative;
   /// <summary>Native initializers were run from the type constructor.</summary>
-  internal static bool aji;
+  internal static bool InitializedNativeFromConstructor;
   /// <summary>How many application domains hold the module.</summary>
-  internal static int aja;
+  internal static int AppDomainCount;
   /// <summary>Capacity of the module exit list in 4-byte entries.</summary>
   [FixedAddressValueType]
-  internal static uint ajm;
+  internal static uint __exit_list_size;
   /// <summary>Begin and end of the module exit list, stored encoded like the app-domain list.</summary>
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* ajn;
+  internal static unsafe delegate*<void>* __onexitbegin_m;
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* ajo;
+  internal static unsafe delegate*<void>* __onexitend_m;
 
   /// <summary>Whether the module has per-process initializers: a C# build has none.</summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static bool bco()
+  internal static bool HasPerProcessInitializers()
   {
     return false;
   }
 
   /// <summary>Whether the module has native initializers: a C# build has none.</summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static bool bcp()
+  internal static bool HasNativeInitializers()
   {
     return false;
   }
 
   /// <summary>Initialises the default application domain: with no initializers, entering it is all.</summary>
   [SecurityCritical]
-  internal static void bcs()
+  internal static void InitializeDefaultAppDomain()
   {
-    aiy = true;
+    EnteredDefaultAppDomain = true;
   }
 
   /// <summary>
@@ -58,49 +58,49 @@ internal partial class Module1
   /// them reports the message stored before them.
   /// </summary>
   [SecurityCritical]
-  internal static unsafe void bdg(b.LanguageSupport* self)
+  internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* self)
   {
     IsStarted = true;
     if (ShouldRunStartup())
     {
       ReportAppDomainInitFailure(self);
     }
-    InitState = b.Progress.State.Started;
+    InitState = CrtImplementationDetails.Progress.State.Started;
     _initatexit_m();
-    InitState = b.Progress.State.Finished;
-    LoadState = b.Progress.State.Started;
+    InitState = CrtImplementationDetails.Progress.State.Finished;
+    LoadState = CrtImplementationDetails.Progress.State.Started;
     _initatexit_app_domain();
-    LoadState = b.Progress.State.Finished;
+    LoadState = CrtImplementationDetails.Progress.State.Finished;
     UnloadRegistered = 1;
     RegisterUnloadEvents(self);
   }
 
   /// <summary>Runs the module's exit callbacks once the last application domain lets it go.</summary>
   [SecurityCritical]
-  internal static unsafe void bdj()
+  internal static unsafe void CleanupModule()
   {
-    CleanupState = b.Progress.State.Started;
+    CleanupState = CrtImplementationDetails.Progress.State.Started;
     RunModuleExitCallback(null);
-    CleanupState = b.Progress.State.Finished;
+    CleanupState = CrtImplementationDetails.Progress.State.Finished;
   }
 
   /// <summary>Stores the lock object in a new GCHandle kept in ManagedHandle.</summary>
   [SecurityCritical]
-  internal static unsafe void bdw(object value)
+  internal static unsafe void StoreLockObject(object value)
   {
     ManagedHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
   }
 
   /// <summary>The lock object, or null while none is stored.</summary>
   [SecuritySafeCritical]
-  internal static unsafe object bdx()
+  internal static unsafe object GetLockObject()
   {
     return ManagedHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(ManagedHandle)).Target;
   }
 
   /// <summary>Frees the lock object's handle once the last holder lets it go.</summary>
   [SecurityCritical]
-  internal static unsafe void bdy()
+  internal static unsafe void FreeLockObject()
   {
     if (ManagedHandle != null)
     {
@@ -113,9 +113,9 @@ internal partial class Module1
   [SecurityCritical]
   internal static unsafe int _atexit_m(delegate*<void> func)
   {
-    fixed (uint* size = &ajm)
-    fixed (delegate*<void>** end = &ajo)
-    fixed (delegate*<void>** begin = &ajn)
+    fixed (uint* size = &__exit_list_size)
+    fixed (delegate*<void>** end = &__onexitend_m)
+    fixed (delegate*<void>** begin = &__onexitbegin_m)
     {
       return _atexit_helper(func, size, end, begin);
     }
@@ -124,9 +124,9 @@ internal partial class Module1
   [SecurityCritical]
   internal static unsafe void _exit_callback()
   {
-    fixed (uint* size = &ajm)
-    fixed (delegate*<void>** end = &ajo)
-    fixed (delegate*<void>** begin = &ajn)
+    fixed (uint* size = &__exit_list_size)
+    fixed (delegate*<void>** end = &__onexitend_m)
+    fixed (delegate*<void>** begin = &__onexitbegin_m)
     {
       RunExitList(size, begin, end);
     }
@@ -184,7 +184,7 @@ internal partial class Module1
   /// The exit-time destructor of the module's CAtlReleaseManagedClassFactories: this module registers
   /// no ATL class factories, so none is left to release.
   /// </summary>
-  internal static void azm()
+  internal static void ReleaseManagedClassFactoriesAtExit()
   {
   }
 }

@@ -21,20 +21,20 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static int UnloadGuard;
   [FixedAddressValueType]
-  internal static b.Progress.State ShutdownState;
+  internal static CrtImplementationDetails.Progress.State ShutdownState;
   [FixedAddressValueType]
   internal static bool IsStarted;
   [FixedAddressValueType]
-  internal static b.Progress.State LoadState;
+  internal static CrtImplementationDetails.Progress.State LoadState;
   /// <summary>
   /// OnAppDomainUnload does nothing while this is 0.
   /// </summary>
   [FixedAddressValueType]
   internal static int UnloadRegistered;
   [FixedAddressValueType]
-  internal static b.Progress.State InitState;
+  internal static CrtImplementationDetails.Progress.State InitState;
   [FixedAddressValueType]
-  internal static b.Progress.State CleanupState;
+  internal static CrtImplementationDetails.Progress.State CleanupState;
   /// <summary>
   /// Capacity of the app-domain exit list in 4-byte entries. It is 32 after _initatexit_app_domain.
   /// </summary>
@@ -81,7 +81,7 @@ internal partial class Module1
   [DllImport("msvcp100.dll", SetLastError = true, EntryPoint = "?_Incref@facet@locale@std@@QAEXXZ", CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe void ReleaseLocaleFacet(std.locale.facet* facet);
+  internal static extern unsafe void IncrefLocaleFacet(std.locale.facet* facet);
 
   [DllImport("msvcr100.dll", SetLastError = true, EntryPoint = "??_V@YAXPAX@Z", CallingConvention = CallingConvention.Cdecl)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -251,37 +251,37 @@ internal partial class Module1
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe NativeCounterHandle* CopyConstructString(NativeCounterHandle* self, NativeCounterHandle* source);
+  internal static extern unsafe CString* CopyConstructString(CString* self, CString* source);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe NativeCounterHandle* AssignString2(NativeCounterHandle* self, NativeCounterHandle* source);
+  internal static extern unsafe CString* AssignString2(CString* self, CString* source);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe void ReleaseString(NativeCounterHandle* self);
+  internal static extern unsafe void ReleaseString(CString* self);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe NativeCounterHandle* DestroyString(NativeCounterHandle* self);
+  internal static extern unsafe CString* ConstructString(CString* self);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe char* GetStringPointer(ATL.hp* self);
+  internal static extern unsafe char* GetStringPointer(ATL.CSimpleStringT* self);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe int CompareString(NativeCounterHandle* self, char* other);
+  internal static extern unsafe int CompareString(CString* self, char* other);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe char* GetStringPointerWide(ATL.hp* self);
+  internal static extern unsafe char* GetStringPointerWide(ATL.CSimpleStringT* self);
 
   [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -292,7 +292,7 @@ internal partial class Module1
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static extern unsafe bool IsEmptyString(ATL.hp* self);
+  internal static extern unsafe bool IsEmptyString(ATL.CSimpleStringT* self);
 
   [DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -311,12 +311,12 @@ internal partial class Module1
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe NativeCounterHandle* AssignChars(NativeCounterHandle* self, char* text, int length);
+  internal static extern unsafe CString* AssignChars(CString* self, char* text, int length);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe int GetStringLength(ATL.hp* self);
+  internal static extern unsafe int GetStringLength(ATL.CSimpleStringT* self);
 
   [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -344,7 +344,7 @@ internal partial class Module1
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe NativeCounterHandle* ConstructStringFromChars(NativeCounterHandle* self, char* text);
+  internal static extern unsafe CString* ConstructStringFromChars(CString* self, char* text);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -354,12 +354,12 @@ internal partial class Module1
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe ATL.hp* InitStringWithManager(ATL.hp* self, ATL.IAtlStringMgr* manager);
+  internal static extern unsafe ATL.CSimpleStringT* InitStringWithManager(ATL.CSimpleStringT* self, ATL.IAtlStringMgr* manager);
 
   [DllImport("mfc100u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
-  internal static extern unsafe void ReleaseStringBuffer(ATL.hp* self);
+  internal static extern unsafe void ReleaseStringBuffer(ATL.CSimpleStringT* self);
 
   [DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -526,7 +526,7 @@ internal partial class Module1
   {
     std.locale.facet* facet = *(std.locale.facet**)_Right;
     *(std.locale.facet**)self = facet;
-    ReleaseLocaleFacet(facet);
+    IncrefLocaleFacet(facet);
     return self;
   }
 
@@ -553,7 +553,7 @@ internal partial class Module1
     *(short*)self = 0;
     // The three writes above first put the target in the empty inline state, so this copy starts
     // from a valid string. 0 and uint.MaxValue are passed as the start and count.
-    alf(self, _Right, 0u, uint.MaxValue);
+    AssignWideString(self, _Right, 0u, uint.MaxValue);
     return self;
   }
 
@@ -587,14 +587,14 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe IPropertyStore** GetPropertyStoreAddress(ATL.eo* self)
+  internal static unsafe IPropertyStore** GetPropertyStoreAddress(ATL.CComPtrPropertyStore* self)
   {
     return (IPropertyStore**)self;
   }
 
-  internal static unsafe ATL.ep* GetEoPointer(ATL.eo* self)
+  internal static unsafe ATL.NoAddRefReleasePropertyStore* GetPropertyStorePointer(ATL.CComPtrPropertyStore* self)
   {
-    return *(ATL.ep**)self;
+    return *(ATL.NoAddRefReleasePropertyStore**)self;
   }
 
   internal static unsafe ATL.dr* ResetDr(ATL.dr* self)
@@ -603,14 +603,14 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe IMMDeviceEnumerator** GetDeviceEnumeratorAddress(ATL.eq* self)
+  internal static unsafe IMMDeviceEnumerator** GetDeviceEnumeratorAddress(ATL.CComPtrDeviceEnumerator* self)
   {
     return (IMMDeviceEnumerator**)self;
   }
 
-  internal static unsafe ATL.er* GetEqPointer(ATL.eq* self)
+  internal static unsafe ATL.NoAddRefReleaseDeviceEnumerator* GetDeviceEnumeratorPointer(ATL.CComPtrDeviceEnumerator* self)
   {
-    return *(ATL.er**)self;
+    return *(ATL.NoAddRefReleaseDeviceEnumerator**)self;
   }
 
   [SpecialName]
@@ -624,17 +624,17 @@ internal partial class Module1
     return (uint)(*(int*)((nint)self + 16));
   }
 
-  internal static unsafe std.fa* InitFa(std.fa* self, NativeReferenceCopier* _Al)
+  internal static unsafe std.WideStringValue* InitWideStringValue(std.WideStringValue* self, WideCharAllocator* _Al)
   {
     return self;
   }
 
-  internal static unsafe void DestroyFa(std.fa* self)
+  internal static unsafe void DestroyWideStringValue(std.WideStringValue* self)
   {
   }
 
   [SpecialName]
-  internal static unsafe NativeReferenceCopier* AssignReferenceCopier(NativeReferenceCopier* self, NativeReferenceCopier* other)
+  internal static unsafe WideCharAllocator* AssignReferenceCopier(WideCharAllocator* self, WideCharAllocator* other)
   {
     return self;
   }
@@ -645,13 +645,13 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe ATL.eo* ResetEo(ATL.eo* self)
+  internal static unsafe ATL.CComPtrPropertyStore* ResetPropertyStorePointer(ATL.CComPtrPropertyStore* self)
   {
     *(int*)self = 0;
     return self;
   }
 
-  internal static unsafe ATL.eq* ResetEq(ATL.eq* self)
+  internal static unsafe ATL.CComPtrDeviceEnumerator* ResetDeviceEnumeratorPointer(ATL.CComPtrDeviceEnumerator* self)
   {
     *(int*)self = 0;
     return self;
@@ -677,7 +677,7 @@ internal partial class Module1
     *(short*)((int)(_Newsize * 2u) + (nint)buffer) = 0;
   }
 
-  internal static unsafe void FreeWideBuffer(NativeReferenceCopier* self, char* _Ptr, uint count)
+  internal static unsafe void FreeWideBuffer(WideCharAllocator* self, char* _Ptr, uint count)
   {
     delete(_Ptr);
   }
@@ -687,12 +687,12 @@ internal partial class Module1
     return 2147483646u;
   }
 
-  internal static unsafe char* AllocateWideBuffer(NativeReferenceCopier* self, uint _Count)
+  internal static unsafe char* AllocateWideBuffer(WideCharAllocator* self, uint _Count)
   {
-    return alz(_Count, 0);
+    return AllocateWideChars(_Count, 0);
   }
 
-  internal static unsafe uint GetWideStringMaxSize(NativeReferenceCopier* self)
+  internal static unsafe uint GetWideStringMaxSize(WideCharAllocator* self)
   {
     return 2147483647u;
   }
@@ -712,7 +712,7 @@ internal partial class Module1
   }
 
   [SpecialName]
-  internal static unsafe std.tr1.gw* AssignTupleNil(std.tr1.gw* self, std.tr1.gw* other)
+  internal static unsafe std.tr1.EmptyTuple* AssignTupleNil(std.tr1.EmptyTuple* self, std.tr1.EmptyTuple* other)
   {
     return self;
   }
@@ -725,7 +725,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool ProfilesDiffer(CaptureInterop.CSimpleProfile* self, CaptureInterop.CSimpleProfile* other)
   {
-    return !amf(self, other);
+    return !ProfilesEqual(self, other);
   }
 
   /// <summary>
@@ -736,15 +736,15 @@ internal partial class Module1
   internal static unsafe CaptureInterop.CSimpleProfile* CopySimpleProfile(CaptureInterop.CSimpleProfile* self, CaptureInterop.CSimpleProfile* other)
   {
     *(int*)self = *(int*)other;
-    CopyConstructString((NativeCounterHandle*)((nint)self + 4), (NativeCounterHandle*)((nint)other + 4));
+    CopyConstructString((CString*)((nint)self + 4), (CString*)((nint)other + 4));
     *(int*)((nint)self + 8) = *(int*)((nint)other + 8);
-    AssignVectorBase((std.gz*)((nint)self + 12), (std.gz*)((nint)other + 12));
-    amv((std.ha*)((nint)self + 28), (std.ha*)((nint)other + 28));
+    AssignVectorBase((std.GuidVector*)((nint)self + 12), (std.GuidVector*)((nint)other + 12));
+    AssignStringVector((std.StringVector*)((nint)self + 28), (std.StringVector*)((nint)other + 28));
     *(int*)((nint)self + 44) = *(int*)((nint)other + 44);
     *(int*)((nint)self + 48) = *(int*)((nint)other + 48);
-    CopyConstructString((NativeCounterHandle*)((nint)self + 52), (NativeCounterHandle*)((nint)other + 52));
-    CopyConstructString((NativeCounterHandle*)((nint)self + 56), (NativeCounterHandle*)((nint)other + 56));
-    CopyConstructString((NativeCounterHandle*)((nint)self + 60), (NativeCounterHandle*)((nint)other + 60));
+    CopyConstructString((CString*)((nint)self + 52), (CString*)((nint)other + 52));
+    CopyConstructString((CString*)((nint)self + 56), (CString*)((nint)other + 56));
+    CopyConstructString((CString*)((nint)self + 60), (CString*)((nint)other + 60));
     return self;
   }
 
@@ -762,7 +762,7 @@ internal partial class Module1
     {
       if (memory != null)
       {
-        oneClick = aml(memory);
+        oneClick = ConstructOneClick(memory);
       }
       else
       {
@@ -781,11 +781,11 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// Layout shared by the std.gz helpers: begin at 0, end at 4, end of capacity at 8, allocator at
+  /// Layout shared by the std.GuidVector helpers: begin at 0, end at 4, end of capacity at 8, allocator at
   /// 12. Elements are 16-byte GUIDs, so byte spans are shifted right by 4. Example: begin 0x1000
   /// and end 0x1030 give 3 elements.
   /// </summary>
-  internal static unsafe std.gz* ResetVectorBase(std.gz* self)
+  internal static unsafe std.GuidVector* ResetVectorBase(std.GuidVector* self)
   {
     *(int*)self = 0;
     *(int*)((nint)self + 4) = 0;
@@ -796,7 +796,7 @@ internal partial class Module1
   /// <summary>
   /// Zeroing all three pointers after freeing makes a repeat call a no-op, since begin is then 0.
   /// </summary>
-  internal static unsafe void ReleaseVectorBase(std.gz* self)
+  internal static unsafe void ReleaseVectorBase(std.GuidVector* self)
   {
     if (*(int*)self != 0)
     {
@@ -808,7 +808,7 @@ internal partial class Module1
     *(int*)((nint)self + 8) = 0;
   }
 
-  internal static unsafe std.gz* AssignVectorBase(std.gz* self, std.gz* _Right)
+  internal static unsafe std.GuidVector* AssignVectorBase(std.GuidVector* self, std.GuidVector* _Right)
   {
     // Self-assignment is skipped; otherwise the copy would read storage it is overwriting or
     // freeing.
@@ -822,7 +822,7 @@ internal partial class Module1
       // needs a fresh block.
       if (newCount == 0)
       {
-        anf(self);
+        ClearGuidVector(self);
       }
       else
       {
@@ -831,7 +831,7 @@ internal partial class Module1
         // Enough live elements: copy over them, then set end to begin plus newCount * 16 bytes.
         if ((uint)newCount <= (uint)oldCount)
         {
-          aoz((_GUID*)rightBegin, (_GUID*)rightEnd, (_GUID*)begin);
+          CopyGuids((_GUID*)rightBegin, (_GUID*)rightEnd, (_GUID*)begin);
           *(int*)((nint)self + 4) = (*(int*)((nint)_Right + 4) - *(int*)_Right >> 4) * 16 + *(int*)self;
         }
         else if ((uint)newCount <= (uint)(*(int*)((nint)self + 8) - begin >> 4))
@@ -840,7 +840,7 @@ internal partial class Module1
           // are copied from middle onward past the old end. Example: oldCount 2 and newCount 5
           // overwrite 2 and then add 3.
           _GUID* middle = (_GUID*)(oldCount * 16 + rightBegin);
-          aoz((_GUID*)rightBegin, middle, (_GUID*)begin);
+          CopyGuids((_GUID*)rightBegin, middle, (_GUID*)begin);
           *(_GUID**)((nint)self + 4) = CopyGuidRange(self, middle, *(_GUID**)((nint)_Right + 4), *(_GUID**)((nint)self + 4));
         }
         else
@@ -852,7 +852,7 @@ internal partial class Module1
             delete((void*)begin);
           }
           uint capacity = (uint)(*(int*)((nint)_Right + 4) - *(int*)_Right >> 4);
-          if (ang(self, capacity))
+          if (AllocateGuidVector(self, capacity))
           {
             *(_GUID**)((nint)self + 4) = CopyGuidRange(self, *(_GUID**)_Right, *(_GUID**)((nint)_Right + 4), *(_GUID**)self);
           }
@@ -862,19 +862,19 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe std.gt* GetVectorBegin(std.gz* self, std.gt* result)
+  internal static unsafe std.GuidVectorIterator* GetVectorBegin(std.GuidVector* self, std.GuidVectorIterator* result)
   {
     *(int*)result = *(int*)self;
     return result;
   }
 
-  internal static unsafe std.gt* GetVectorEnd(std.gz* self, std.gt* result)
+  internal static unsafe std.GuidVectorIterator* GetVectorEnd(std.GuidVector* self, std.GuidVectorIterator* result)
   {
     *(int*)result = *(int*)((nint)self + 4);
     return result;
   }
 
-  internal static unsafe std.ha* ResetHandleVector(std.ha* self)
+  internal static unsafe std.StringVector* ResetHandleVector(std.StringVector* self)
   {
     *(int*)self = 0;
     *(int*)((nint)self + 4) = 0;
@@ -882,30 +882,30 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void DestroyHandleVectorItems(std.ha* self)
+  internal static unsafe void DestroyHandleVectorItems(std.StringVector* self)
   {
     DestroyHandleVector(self);
   }
 
-  internal static unsafe _GUID* GetIteratorPointer(std.gt* self)
+  internal static unsafe _GUID* GetIteratorPointer(std.GuidVectorIterator* self)
   {
     return *(_GUID**)self;
   }
 
-  internal static unsafe std.gt* AdvanceIterator(std.gt* self)
+  internal static unsafe std.GuidVectorIterator* AdvanceIterator(std.GuidVectorIterator* self)
   {
     *(int*)self = *(int*)self + 16;
     return self;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool IteratorEquals(std.gt* self, std.gt* _Right)
+  internal static unsafe bool IteratorEquals(std.GuidVectorIterator* self, std.GuidVectorIterator* _Right)
   {
     return *(int*)self == *(int*)_Right;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool IteratorNotEquals(std.gt* self, std.gt* _Right)
+  internal static unsafe bool IteratorNotEquals(std.GuidVectorIterator* self, std.GuidVectorIterator* _Right)
   {
     return !(*(int*)self == *(int*)_Right);
   }
@@ -913,28 +913,28 @@ internal partial class Module1
   /// <summary>
   /// GCHandle.Alloc makes a strong handle, so the window stays reachable until the handle is freed.
   /// </summary>
-  internal static unsafe msclr.hb* InitGcHandleOneClick(msclr.hb* self, OneClickWindow _ptr)
+  internal static unsafe msclr.OneClickWindowAutoRoot* InitGcHandleOneClick(msclr.OneClickWindowAutoRoot* self, OneClickWindow _ptr)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(_ptr);
     *(void**)self = handle.ToPointer();
     return self;
   }
 
-  internal static unsafe uint GetVectorCapacity(std.gz* self)
+  internal static unsafe uint GetVectorCapacity(std.GuidVector* self)
   {
     return (uint)(*(int*)((nint)self + 8) - *(int*)self >> 4);
   }
 
-  internal static unsafe uint GetVectorSize(std.gz* self)
+  internal static unsafe uint GetVectorSize(std.GuidVector* self)
   {
     return (uint)(*(int*)((nint)self + 4) - *(int*)self >> 4);
   }
 
-  internal static unsafe void DestroyGuidElements(std.gz* self, _GUID* _First, _GUID* _Last)
+  internal static unsafe void DestroyGuidElements(std.GuidVector* self, _GUID* _First, _GUID* _Last)
   {
   }
 
-  internal static unsafe void ClearVectorStorage(std.gz* self)
+  internal static unsafe void ClearVectorStorage(std.GuidVector* self)
   {
     if (*(int*)self != 0)
     {
@@ -946,7 +946,7 @@ internal partial class Module1
     *(int*)((nint)self + 8) = 0;
   }
 
-  internal static unsafe std.hg* ResetHgVector(std.hg* self, NativeHandleCopier* _Al)
+  internal static unsafe std.GuidVectorValue* ResetGuidVectorValue(std.GuidVectorValue* self, GuidAllocator* _Al)
   {
     *(int*)self = 0;
     *(int*)((nint)self + 4) = 0;
@@ -954,61 +954,61 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void DestroyHgVector(std.hg* self)
+  internal static unsafe void DestroyGuidVectorValue(std.GuidVectorValue* self)
   {
   }
 
-  internal static unsafe NativeHandleCopier* GetAllocatorRef(NativeHandleCopier* self)
+  internal static unsafe GuidAllocator* GetAllocatorRef(GuidAllocator* self)
   {
     return self;
   }
 
   [SpecialName]
-  internal static unsafe NativeHandleCopier* AssignAllocatorRef(NativeHandleCopier* self, NativeHandleCopier* other)
+  internal static unsafe GuidAllocator* AssignAllocatorRef(GuidAllocator* self, GuidAllocator* other)
   {
     return self;
   }
 
-  internal static unsafe void FreeGuidArray(NativeHandleCopier* self, _GUID* _Ptr, uint count)
+  internal static unsafe void FreeGuidArray(GuidAllocator* self, _GUID* _Ptr, uint count)
   {
     delete(_Ptr);
   }
 
   /// <summary>
-  /// std.ha holds 4-byte string handles in the same begin, end and capacity layout, so byte spans
+  /// std.StringVector holds 4-byte string handles in the same begin, end and capacity layout, so byte spans
   /// shift right by 2.
   /// </summary>
-  internal static unsafe uint GetHandleVectorCapacity(std.ha* self)
+  internal static unsafe uint GetHandleVectorCapacity(std.StringVector* self)
   {
     return (uint)(*(int*)((nint)self + 8) - *(int*)self >> 2);
   }
 
-  internal static unsafe std.gu* GetHandleVectorBegin(std.ha* self, std.gu* result)
+  internal static unsafe std.StringVectorIterator* GetHandleVectorBegin(std.StringVector* self, std.StringVectorIterator* result)
   {
     *(int*)result = *(int*)self;
     return result;
   }
 
-  internal static unsafe std.gu* GetHandleVectorEnd(std.ha* self, std.gu* result)
+  internal static unsafe std.StringVectorIterator* GetHandleVectorEnd(std.StringVector* self, std.StringVectorIterator* result)
   {
     *(int*)result = *(int*)((nint)self + 4);
     return result;
   }
 
-  internal static unsafe uint GetHandleVectorSize(std.ha* self)
+  internal static unsafe uint GetHandleVectorSize(std.StringVector* self)
   {
     return (uint)(*(int*)((nint)self + 4) - *(int*)self >> 2);
   }
 
-  internal static unsafe void DestroyStringRange(std.ha* self, NativeCounterHandle* _First, NativeCounterHandle* _Last)
+  internal static unsafe void DestroyStringRange(std.StringVector* self, CString* _First, CString* _Last)
   {
-    NativeCounterHandle* current = _First;
+    CString* current = _First;
     if (_First != _Last)
     {
       do
       {
         ReleaseString(current);
-        current = (NativeCounterHandle*)((nint)current + 4);
+        current = (CString*)((nint)current + 4);
       }
       while (current != _Last);
     }
@@ -1018,20 +1018,20 @@ internal partial class Module1
   /// Each string in [begin, end) is released before the block is freed. The zeroed pointers make a
   /// repeat call do nothing.
   /// </summary>
-  internal static unsafe void DestroyHandleVector(std.ha* self)
+  internal static unsafe void DestroyHandleVector(std.StringVector* self)
   {
     if (*(int*)self != 0)
     {
       OrphanAllIterators((std._Container_base0*)self);
-      NativeCounterHandle* current;
-      NativeCounterHandle* end = *(NativeCounterHandle**)((nint)self + 4);
-      current = *(NativeCounterHandle**)self;
+      CString* current;
+      CString* end = *(CString**)((nint)self + 4);
+      current = *(CString**)self;
       if (current != end)
       {
         do
         {
           ReleaseString(current);
-          current = (NativeCounterHandle*)((nint)current + 4);
+          current = (CString*)((nint)current + 4);
         }
         while (current != end);
       }
@@ -1042,7 +1042,7 @@ internal partial class Module1
     *(int*)((nint)self + 8) = 0;
   }
 
-  internal static unsafe std.hi* ResetHiVector(std.hi* self, NativeRefCopier* _Al)
+  internal static unsafe std.StringVectorValue* ResetStringVectorValue(std.StringVectorValue* self, StringAllocator* _Al)
   {
     *(int*)self = 0;
     *(int*)((nint)self + 4) = 0;
@@ -1050,44 +1050,44 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void DestroyHiVector(std.hi* self)
+  internal static unsafe void DestroyStringVectorValue(std.StringVectorValue* self)
   {
   }
 
-  internal static unsafe NativeRefCopier* GetHeAllocatorRef(NativeRefCopier* self)
+  internal static unsafe StringAllocator* GetStringAllocatorRef(StringAllocator* self)
   {
     return self;
   }
 
   [SpecialName]
-  internal static unsafe NativeRefCopier* AssignHeAllocatorRef(NativeRefCopier* self, NativeRefCopier* other)
+  internal static unsafe StringAllocator* AssignStringAllocatorRef(StringAllocator* self, StringAllocator* other)
   {
     return self;
   }
 
-  internal static unsafe void FreeStringArray(NativeRefCopier* self, NativeCounterHandle* _Ptr, uint count)
+  internal static unsafe void FreeStringArray(StringAllocator* self, CString* _Ptr, uint count)
   {
     delete(_Ptr);
   }
 
-  internal static unsafe std.gt* InitGtIterator(std.gt* self, _GUID* _Parg, std._Container_base0* _Pvector)
+  internal static unsafe std.GuidVectorIterator* InitGuidVectorIterator(std.GuidVectorIterator* self, _GUID* _Parg, std._Container_base0* _Pvector)
   {
     *(_GUID**)self = _Parg;
     return self;
   }
 
-  internal static unsafe void CopyGtIterator(std.gt* self, std.gt* other)
+  internal static unsafe void CopyGuidVectorIterator(std.GuidVectorIterator* self, std.GuidVectorIterator* other)
   {
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool HasOneClickWindow(msclr.hb* self)
+  internal static unsafe bool HasOneClickWindow(msclr.OneClickWindowAutoRoot* self)
   {
-    bool hasWindow = (object)GetOneClickWindow((hj*)self) != null;
+    bool hasWindow = (object)GetOneClickWindow((OneClickWindowRoot*)self) != null;
     return hasWindow;
   }
 
-  internal static unsafe hj* InitGcHandleWindow(hj* self, OneClickWindow window)
+  internal static unsafe OneClickWindowRoot* InitGcHandleWindow(OneClickWindowRoot* self, OneClickWindow window)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(window);
     *(void**)self = handle.ToPointer();
@@ -1100,7 +1100,7 @@ internal partial class Module1
   /// </summary>
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void FreeGcHandleWindow(hj* self)
+  internal static unsafe void FreeGcHandleWindow(OneClickWindowRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -1113,20 +1113,20 @@ internal partial class Module1
   /// InvalidOperationException, so this must not be called after FreeGcHandleWindow.
   /// </summary>
   [SecuritySafeCritical]
-  internal static unsafe OneClickWindow GetOneClickWindow(hj* self)
+  internal static unsafe OneClickWindow GetOneClickWindow(OneClickWindowRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
     return (OneClickWindow)handle.Target;
   }
 
-  internal static unsafe std.hk* GetVectorBeginHk(std.gz* self, std.hk* result)
+  internal static unsafe std.GuidVectorConstIterator* GetVectorConstBegin(std.GuidVector* self, std.GuidVectorConstIterator* result)
   {
     *(int*)result = *(int*)self;
     return result;
   }
 
-  internal static unsafe std.hk* GetVectorEndHk(std.gz* self, std.hk* result)
+  internal static unsafe std.GuidVectorConstIterator* GetVectorConstEnd(std.GuidVector* self, std.GuidVectorConstIterator* result)
   {
     *(int*)result = *(int*)((nint)self + 4);
     return result;
@@ -1136,23 +1136,23 @@ internal partial class Module1
   /// 268435455 is the largest count of 16-byte GUIDs whose byte size fits in 32 bits: 268435455 *
   /// 16 = 4294967280.
   /// </summary>
-  internal static unsafe uint GetMaxVectorSize(std.gz* self)
+  internal static unsafe uint GetMaxVectorSize(std.GuidVector* self)
   {
     return 268435455u;
   }
 
-  internal static unsafe _GUID* AllocateHcArray(NativeHandleCopier* self, uint _Count)
+  internal static unsafe _GUID* AllocateGuidArray(GuidAllocator* self, uint _Count)
   {
-    return aph(_Count, 0);
+    return AllocateGuids(_Count, 0);
   }
 
-  internal static unsafe std.hl* GetHlBegin(std.ha* self, std.hl* result)
+  internal static unsafe std.StringVectorConstIterator* GetStringVectorConstBegin(std.StringVector* self, std.StringVectorConstIterator* result)
   {
     *(int*)result = *(int*)self;
     return result;
   }
 
-  internal static unsafe std.hl* GetHlEnd(std.ha* self, std.hl* result)
+  internal static unsafe std.StringVectorConstIterator* GetStringVectorConstEnd(std.StringVector* self, std.StringVectorConstIterator* result)
   {
     *(int*)result = *(int*)((nint)self + 4);
     return result;
@@ -1161,134 +1161,134 @@ internal partial class Module1
   /// <summary>
   /// 1073741823 * 4 = 4294967292, the largest count of 4-byte elements that fits in 32 bits.
   /// </summary>
-  internal static unsafe uint GetMaxHandleCount(std.ha* self)
+  internal static unsafe uint GetMaxHandleCount(std.StringVector* self)
   {
     return 1073741823u;
   }
 
-  internal static unsafe NativeCounterHandle* AllocateHeArray(NativeRefCopier* self, uint _Count)
+  internal static unsafe CString* AllocateStringArray(StringAllocator* self, uint _Count)
   {
-    return apj(_Count, 0);
+    return AllocateStrings(_Count, 0);
   }
 
-  internal static unsafe std.gu* InitHandleIterator(std.gu* self, NativeCounterHandle* _Parg, std._Container_base0* _Pvector)
+  internal static unsafe std.StringVectorIterator* InitHandleIterator(std.StringVectorIterator* self, CString* _Parg, std._Container_base0* _Pvector)
   {
-    *(NativeCounterHandle**)self = _Parg;
+    *(CString**)self = _Parg;
     return self;
   }
 
-  internal static unsafe uint GetMaxAllocCount(NativeHandleCopier* self)
+  internal static unsafe uint GetMaxAllocCount(GuidAllocator* self)
   {
     return 268435455u;
   }
 
-  internal static unsafe uint GetMaxHeCount(NativeRefCopier* self)
+  internal static unsafe uint GetMaxStringCount(StringAllocator* self)
   {
     return 1073741823u;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool IteratorNotEqualsGu(std.gu* self, std.gu* _Right)
+  internal static unsafe bool StringIteratorNotEquals(std.StringVectorIterator* self, std.StringVectorIterator* _Right)
   {
     return !(*(int*)self == *(int*)_Right);
   }
 
-  internal static unsafe std.hk* InitGuidIterator(std.hk* self, _GUID* _Parg, std._Container_base0* _Pvector)
+  internal static unsafe std.GuidVectorConstIterator* InitGuidConstIterator(std.GuidVectorConstIterator* self, _GUID* _Parg, std._Container_base0* _Pvector)
   {
     *(_GUID**)self = _Parg;
     return self;
   }
 
-  internal static unsafe std.hl* InitHlIterator(std.hl* self, NativeCounterHandle* _Parg, std._Container_base0* _Pvector)
+  internal static unsafe std.StringVectorConstIterator* InitStringConstIterator(std.StringVectorConstIterator* self, CString* _Parg, std._Container_base0* _Pvector)
   {
-    *(NativeCounterHandle**)self = _Parg;
+    *(CString**)self = _Parg;
     return self;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool IteratorEqualsGu(std.gu* self, std.gu* _Right)
+  internal static unsafe bool StringIteratorEquals(std.StringVectorIterator* self, std.StringVectorIterator* _Right)
   {
     return *(int*)self == *(int*)_Right;
   }
 
-  internal static unsafe void CopyGuIterator(std.gu* self, std.gu* other)
+  internal static unsafe void CopyStringVectorIterator(std.StringVectorIterator* self, std.StringVectorIterator* other)
   {
   }
 
-  internal static unsafe _GUID* UninitCopyGuids(std.gz* self, std.gt _First, std.gt _Last, _GUID* _Ptr)
+  internal static unsafe _GUID* UninitCopyGuids(std.GuidVector* self, std.GuidVectorIterator _First, std.GuidVectorIterator _Last, _GUID* _Ptr)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
     // The allocator lives 12 bytes into the vector and is handed to the copy helper along with the
     // range.
-    return apw(_First, _Last, _Ptr, (NativeHandleCopier*)((nint)self + 12), tag);
+    return UninitializedCopyGuidIteratorRange(_First, _Last, _Ptr, (GuidAllocator*)((nint)self + 12), tag);
   }
 
-  internal static unsafe _GUID* CopyGuidRange(std.gz* self, _GUID* _First, _GUID* _Last, _GUID* _Ptr)
+  internal static unsafe _GUID* CopyGuidRange(std.GuidVector* self, _GUID* _First, _GUID* _Last, _GUID* _Ptr)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return apx(_First, _Last, _Ptr, (NativeHandleCopier*)((nint)self + 12), tag);
+    return UninitializedCopyGuidRange(_First, _Last, _Ptr, (GuidAllocator*)((nint)self + 12), tag);
   }
 
-  internal static unsafe NativeCounterHandle* UninitCopyHandles(std.ha* self, std.gu _First, std.gu _Last, NativeCounterHandle* _Ptr)
+  internal static unsafe CString* UninitCopyHandles(std.StringVector* self, std.StringVectorIterator _First, std.StringVectorIterator _Last, CString* _Ptr)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return apz(_First, _Last, _Ptr, (NativeRefCopier*)((nint)self + 12), tag);
+    return UninitializedCopyStringIteratorRange(_First, _Last, _Ptr, (StringAllocator*)((nint)self + 12), tag);
   }
 
-  internal static unsafe NativeCounterHandle* CopyHandleRange(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeCounterHandle* _Dest)
+  internal static unsafe CString* CopyHandleRange(CString* _First, CString* _Last, CString* _Dest)
   {
-    NativeCounterHandle* source;
-    NativeCounterHandle* destination = _Dest;
+    CString* source;
+    CString* destination = _Dest;
     source = _First;
     if (_First != _Last)
     {
       do
       {
         CopyConstructString(destination, source);
-        destination = (NativeCounterHandle*)((nint)destination + 4);
-        source = (NativeCounterHandle*)((nint)source + 4);
+        destination = (CString*)((nint)destination + 4);
+        source = (CString*)((nint)source + 4);
       }
       while (source != _Last);
     }
     return destination;
   }
 
-  internal static unsafe NativeCounterHandle* UninitCopyHandleRange(std.ha* self, NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeCounterHandle* _Ptr)
+  internal static unsafe CString* UninitCopyHandleRange(std.StringVector* self, CString* _First, CString* _Last, CString* _Ptr)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return aqa(_First, _Last, _Ptr, (NativeRefCopier*)((nint)self + 12), tag);
+    return UninitializedCopyStringRange(_First, _Last, _Ptr, (StringAllocator*)((nint)self + 12), tag);
   }
 
-  internal static unsafe void DestroyGuidRange(_GUID* _First, _GUID* _Last, NativeHandleCopier* _Al)
+  internal static unsafe void DestroyGuidRange(_GUID* _First, _GUID* _Last, GuidAllocator* _Al)
   {
   }
 
-  internal static unsafe void DestroyHandleRange(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeRefCopier* _Al)
+  internal static unsafe void DestroyHandleRange(CString* _First, CString* _Last, StringAllocator* _Al)
   {
-    NativeCounterHandle* current = _First;
+    CString* current = _First;
     if (_First != _Last)
     {
       do
       {
         ReleaseString(current);
-        current = (NativeCounterHandle*)((nint)current + 4);
+        current = (CString*)((nint)current + 4);
       }
       while (current != _Last);
     }
   }
 
-  internal static unsafe NativeCounterHandle* CopyStringRange(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeCounterHandle* _Dest)
+  internal static unsafe CString* CopyStringRange(CString* _First, CString* _Last, CString* _Dest)
   {
-    NativeCounterHandle* source;
-    NativeCounterHandle* destination = _Dest;
+    CString* source;
+    CString* destination = _Dest;
     source = _First;
     if (_First != _Last)
     {
       do
       {
         CopyConstructString(destination, source);
-        destination = (NativeCounterHandle*)((nint)destination + 4);
-        source = (NativeCounterHandle*)((nint)source + 4);
+        destination = (CString*)((nint)destination + 4);
+        source = (CString*)((nint)source + 4);
       }
       while (source != _Last);
     }
@@ -1315,16 +1315,16 @@ internal partial class Module1
     return _First;
   }
 
-  internal static unsafe std.gt* SetGuidIterator(std.gt* _Iter, _GUID* _Right)
+  internal static unsafe std.GuidVectorIterator* SetGuidIterator(std.GuidVectorIterator* _Iter, _GUID* _Right)
   {
     *(_GUID**)_Iter = _Right;
     return _Iter;
   }
 
-  internal static unsafe _GUID* UninitCopyGuidIter(std.gt _First, std.gt _Last, _GUID* _Dest, NativeHandleCopier* _Al)
+  internal static unsafe _GUID* UninitCopyGuidIter(std.GuidVectorIterator _First, std.GuidVectorIterator _Last, _GUID* _Dest, GuidAllocator* _Al)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return apw(_First, _Last, _Dest, _Al, tag);
+    return UninitializedCopyGuidIteratorRange(_First, _Last, _Dest, _Al, tag);
   }
 
   internal static unsafe std._Nonscalar_ptr_iterator_tag GetGuidIteratorCategory(_GUID* first, _GUID* last)
@@ -1332,102 +1332,102 @@ internal partial class Module1
     return default(std._Nonscalar_ptr_iterator_tag);
   }
 
-  internal static unsafe _GUID* CopyGuidArray(_GUID* _First, _GUID* _Last, _GUID* _Dest, NativeHandleCopier* _Al)
+  internal static unsafe _GUID* CopyGuidArray(_GUID* _First, _GUID* _Last, _GUID* _Dest, GuidAllocator* _Al)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return apx(_First, _Last, _Dest, _Al, tag);
+    return UninitializedCopyGuidRange(_First, _Last, _Dest, _Al, tag);
   }
 
-  internal static unsafe NativeCounterHandle* UninitCopyHandleIter(std.gu _First, std.gu _Last, NativeCounterHandle* _Dest, NativeRefCopier* _Al)
+  internal static unsafe CString* UninitCopyHandleIter(std.StringVectorIterator _First, std.StringVectorIterator _Last, CString* _Dest, StringAllocator* _Al)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return apz(_First, _Last, _Dest, _Al, tag);
+    return UninitializedCopyStringIteratorRange(_First, _Last, _Dest, _Al, tag);
   }
 
-  internal static unsafe std._Nonscalar_ptr_iterator_tag GetStringIteratorCategory(NativeCounterHandle* first, NativeCounterHandle* last)
+  internal static unsafe std._Nonscalar_ptr_iterator_tag GetStringIteratorCategory(CString* first, CString* last)
   {
     return default(std._Nonscalar_ptr_iterator_tag);
   }
 
-  internal static unsafe NativeCounterHandle* CopyHandleRange(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeCounterHandle* _Dest, std._Nonscalar_ptr_iterator_tag category)
+  internal static unsafe CString* CopyHandleRange(CString* _First, CString* _Last, CString* _Dest, std._Nonscalar_ptr_iterator_tag category)
   {
     if (_First != _Last)
     {
       do
       {
         CopyConstructString(_Dest, _First);
-        _Dest = (NativeCounterHandle*)((nint)_Dest + 4);
-        _First = (NativeCounterHandle*)((nint)_First + 4);
+        _Dest = (CString*)((nint)_Dest + 4);
+        _First = (CString*)((nint)_First + 4);
       }
       while (_First != _Last);
     }
     return _Dest;
   }
 
-  internal static unsafe NativeCounterHandle* CopyHandleArray(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeCounterHandle* _Dest, NativeRefCopier* _Al)
+  internal static unsafe CString* CopyHandleArray(CString* _First, CString* _Last, CString* _Dest, StringAllocator* _Al)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-    return aqa(_First, _Last, _Dest, _Al, tag);
+    return UninitializedCopyStringRange(_First, _Last, _Dest, _Al, tag);
   }
 
-  internal static unsafe void DestroyGuidRange(_GUID* _First, _GUID* _Last, NativeHandleCopier* _Al, std._Nonscalar_ptr_iterator_tag category)
+  internal static unsafe void DestroyGuidRange(_GUID* _First, _GUID* _Last, GuidAllocator* _Al, std._Nonscalar_ptr_iterator_tag category)
   {
   }
 
-  internal static unsafe void DestroyHandleRange(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeRefCopier* _Al, std._Nonscalar_ptr_iterator_tag category)
+  internal static unsafe void DestroyHandleRange(CString* _First, CString* _Last, StringAllocator* _Al, std._Nonscalar_ptr_iterator_tag category)
   {
     if (_First != _Last)
     {
       do
       {
         ReleaseString(_First);
-        _First = (NativeCounterHandle*)((nint)_First + 4);
+        _First = (CString*)((nint)_First + 4);
       }
       while (_First != _Last);
     }
   }
 
-  internal static unsafe NativeCounterHandle* CopyStringRange(NativeCounterHandle* _First, NativeCounterHandle* _Last, NativeCounterHandle* _Dest, std._Nonscalar_ptr_iterator_tag category)
+  internal static unsafe CString* CopyStringRange(CString* _First, CString* _Last, CString* _Dest, std._Nonscalar_ptr_iterator_tag category)
   {
     if (_First != _Last)
     {
       do
       {
         CopyConstructString(_Dest, _First);
-        _Dest = (NativeCounterHandle*)((nint)_Dest + 4);
-        _First = (NativeCounterHandle*)((nint)_First + 4);
+        _Dest = (CString*)((nint)_Dest + 4);
+        _First = (CString*)((nint)_First + 4);
       }
       while (_First != _Last);
     }
     return _Dest;
   }
 
-  internal static unsafe std.gt* AssignGuidIterator(std.gt* self, _GUID* _Right)
+  internal static unsafe std.GuidVectorIterator* AssignGuidIterator(std.GuidVectorIterator* self, _GUID* _Right)
   {
     *(_GUID**)self = _Right;
     return self;
   }
 
-  internal static unsafe _GUID* GetGuidIteratorValue(std.gt* self)
+  internal static unsafe _GUID* GetGuidIteratorValue(std.GuidVectorIterator* self)
   {
     return *(_GUID**)self;
   }
 
-  internal static unsafe std._Nonscalar_ptr_iterator_tag GetGtIteratorCategory(std.gt* iterator, _GUID** pointer)
+  internal static unsafe std._Nonscalar_ptr_iterator_tag GetGuidVectorIteratorCategory(std.GuidVectorIterator* iterator, _GUID** pointer)
   {
     return default(std._Nonscalar_ptr_iterator_tag);
   }
 
-  internal static unsafe std._Nonscalar_ptr_iterator_tag GetGuIteratorCategory(std.gu* iterator, NativeCounterHandle** pointer)
+  internal static unsafe std._Nonscalar_ptr_iterator_tag GetStringVectorIteratorCategory(std.StringVectorIterator* iterator, CString** pointer)
   {
     return default(std._Nonscalar_ptr_iterator_tag);
   }
 
-  internal static unsafe void DestroyGuidAt(NativeHandleCopier* _Alval, _GUID* _Pdest)
+  internal static unsafe void DestroyGuidAt(GuidAllocator* _Alval, _GUID* _Pdest)
   {
   }
 
-  internal static unsafe void DestroyStringAt(NativeRefCopier* _Alval, NativeCounterHandle* _Pdest)
+  internal static unsafe void DestroyStringAt(StringAllocator* _Alval, CString* _Pdest)
   {
     ReleaseString(_Pdest);
   }
@@ -1437,26 +1437,26 @@ internal partial class Module1
     return _Arg;
   }
 
-  internal static unsafe NativeCounterHandle* ForwardHandle(NativeCounterHandle* _Arg)
+  internal static unsafe CString* ForwardHandle(CString* _Arg)
   {
     return _Arg;
   }
 
-  internal static unsafe void DestroyGuid(NativeHandleCopier* self, _GUID* _Ptr)
+  internal static unsafe void DestroyGuid(GuidAllocator* self, _GUID* _Ptr)
   {
   }
 
-  internal static unsafe void DestroyStringItem(NativeRefCopier* self, NativeCounterHandle* _Ptr)
+  internal static unsafe void DestroyStringItem(StringAllocator* self, CString* _Ptr)
   {
     ReleaseString(_Ptr);
   }
 
-  internal static unsafe NativeCounterHandle* GetHandleIteratorValue(std.gu* self)
+  internal static unsafe CString* GetHandleIteratorValue(std.StringVectorIterator* self)
   {
-    return *(NativeCounterHandle**)self;
+    return *(CString**)self;
   }
 
-  internal static unsafe std.gu* AdvanceHandleIterator(std.gu* self)
+  internal static unsafe std.StringVectorIterator* AdvanceHandleIterator(std.StringVectorIterator* self)
   {
     *(int*)self = *(int*)self + 4;
     return self;
@@ -1466,9 +1466,9 @@ internal partial class Module1
   /// A null destination skips construction. The two-argument delete does nothing, so if
   /// AssignString2 throws, nothing is freed.
   /// </summary>
-  internal static unsafe void ConstructHandleGuarded(NativeRefCopier* _Alval, NativeCounterHandle* _Pdest, NativeCounterHandle* _Src)
+  internal static unsafe void ConstructHandleGuarded(StringAllocator* _Alval, CString* _Pdest, CString* _Src)
   {
-    NativeCounterHandle* target;
+    CString* target;
     void* place = _Pdest;
     target = _Pdest;
     bool constructed = false;
@@ -1489,9 +1489,9 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void ConstructHandleSafe(NativeRefCopier* _Alval, NativeCounterHandle* _Pdest, NativeCounterHandle* _Src)
+  internal static unsafe void ConstructHandleSafe(StringAllocator* _Alval, CString* _Pdest, CString* _Src)
   {
-    NativeCounterHandle* target = _Pdest;
+    CString* target = _Pdest;
     bool constructed = false;
     try
     {
@@ -1514,7 +1514,7 @@ internal partial class Module1
   {
   }
 
-  internal static unsafe void DestroyHandleItem(NativeCounterHandle* _Ptr)
+  internal static unsafe void DestroyHandleItem(CString* _Ptr)
   {
     ReleaseString(_Ptr);
   }
@@ -1523,7 +1523,7 @@ internal partial class Module1
   /// Bit 0 of flags decides whether the memory is freed after the string is released. With the bit
   /// clear, only the release runs.
   /// </summary>
-  internal static unsafe void* ScalarDeleteHandle(NativeCounterHandle* self, uint flags)
+  internal static unsafe void* ScalarDeleteHandle(CString* self, uint flags)
   {
     ReleaseString(self);
     if ((flags & 1u) != 0u)
@@ -1533,9 +1533,9 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void ConstructHandleAt(NativeRefCopier* self, NativeCounterHandle* _Ptr, NativeCounterHandle* _Val)
+  internal static unsafe void ConstructHandleAt(StringAllocator* self, CString* _Ptr, CString* _Val)
   {
-    NativeCounterHandle* target;
+    CString* target;
     void* place = _Ptr;
     target = _Ptr;
     bool constructed = false;
@@ -1566,19 +1566,19 @@ internal partial class Module1
     return _Arg;
   }
 
-  internal static unsafe NativeCounterHandle* ForwardStringArg(NativeCounterHandle* _Arg)
+  internal static unsafe CString* ForwardStringArg(CString* _Arg)
   {
     return _Arg;
   }
 
-  internal static unsafe NativeCounterHandle* ForwardStringValue(NativeCounterHandle* _Arg)
+  internal static unsafe CString* ForwardStringValue(CString* _Arg)
   {
     return _Arg;
   }
 
-  internal static unsafe void ConstructHandleInPlace(NativeRefCopier* self, NativeCounterHandle* _Ptr, NativeCounterHandle* _Val)
+  internal static unsafe void ConstructHandleInPlace(StringAllocator* self, CString* _Ptr, CString* _Val)
   {
-    NativeCounterHandle* target = _Ptr;
+    CString* target = _Ptr;
     bool constructed = false;
     try
     {
@@ -1597,9 +1597,9 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void ConstructHandleValue(NativeCounterHandle* _Ptr, NativeCounterHandle* _Val)
+  internal static unsafe void ConstructHandleValue(CString* _Ptr, CString* _Val)
   {
-    NativeCounterHandle* target;
+    CString* target;
     void* place = _Ptr;
     target = _Ptr;
     bool constructed = false;
@@ -1673,27 +1673,27 @@ internal partial class Module1
     return new string(text);
   }
 
-  internal static unsafe msclr.interop.details.ie* AllocateErrorInfo(msclr.interop.details.ie* self, uint _size)
+  internal static unsafe msclr.interop.details.CharBuffer* AllocateCharBuffer(msclr.interop.details.CharBuffer* self, uint _size)
   {
     *(void**)self = AllocateRaw(_size);
     return self;
   }
 
-  internal static unsafe void FreeErrorInfo(msclr.interop.details.ie* self)
+  internal static unsafe void FreeCharBuffer(msclr.interop.details.CharBuffer* self)
   {
     FreeBuffer(*(void**)self);
   }
 
-  internal static unsafe sbyte* GetErrorInfoPointer(msclr.interop.details.ie* self)
+  internal static unsafe sbyte* GetCharBufferPointer(msclr.interop.details.CharBuffer* self)
   {
     return *(sbyte**)self;
   }
 
   /// <summary>
-  /// Hands the block to the caller and zeroes the slot; FreeErrorInfo frees only what the slot
+  /// Hands the block to the caller and zeroes the slot; FreeCharBuffer frees only what the slot
   /// still holds.
   /// </summary>
-  internal static unsafe sbyte* ReleaseErrorInfoPointer(msclr.interop.details.ie* self)
+  internal static unsafe sbyte* ReleaseCharBufferPointer(msclr.interop.details.CharBuffer* self)
   {
     sbyte* pointer = *(sbyte**)self;
     *(int*)self = 0;
@@ -1729,10 +1729,10 @@ internal partial class Module1
   /// <summary>
   /// Converts by length rather than up to a terminator, so embedded zero characters are kept.
   /// </summary>
-  internal static unsafe string StringFromAtlString(NativeCounterHandle* _from_obj)
+  internal static unsafe string StringFromAtlString(CString* _from_obj)
   {
-    uint length = (uint)GetStringLength((ATL.hp*)_from_obj);
-    char* chars = GetStringPointer((ATL.hp*)_from_obj);
+    uint length = (uint)GetStringLength((ATL.CSimpleStringT*)_from_obj);
+    char* chars = GetStringPointer((ATL.CSimpleStringT*)_from_obj);
     if (length > 2147483647u)
     {
       throw new ArgumentOutOfRangeException("Size of string exceeds INT_MAX.");
@@ -1810,19 +1810,19 @@ internal partial class Module1
   /// No bounds check is made; _Pos must stay below the size. The element lies _Pos * 16 bytes past
   /// begin.
   /// </summary>
-  internal static unsafe _GUID* GetGuidAt(std.gz* self, uint _Pos)
+  internal static unsafe _GUID* GetGuidAt(std.GuidVector* self, uint _Pos)
   {
     return (_GUID*)((int)(_Pos * 16u) + *(int*)self);
   }
 
-  internal static unsafe NativeCounterHandle* GetHandleAt(std.ha* self, uint _Pos)
+  internal static unsafe CString* GetHandleAt(std.StringVector* self, uint _Pos)
   {
-    return (NativeCounterHandle*)((int)(_Pos * 4u) + *(int*)self);
+    return (CString*)((int)(_Pos * 4u) + *(int*)self);
   }
 
   internal static unsafe void* DeleteTutorial(CUnmanagedTutorial* self, uint flags)
   {
-    bbi(self);
+    DestroyTutorial(self);
     if ((flags & 1u) != 0u)
     {
       delete(self);
@@ -1838,7 +1838,7 @@ internal partial class Module1
   internal static unsafe bool ShowTutorialDialog(ManagedTutorial* self)
   {
     bool expected = true;
-    iw* page = (iw*)((nint)self + 4);
+    InstructionPageRoot* page = (InstructionPageRoot*)((nint)self + 4);
     ((Window)GetInstructionPageTarget(page)).ShowDialog();
     bool confirmed = false;
     bool? result = ((Window)GetInstructionPageTarget(page)).DialogResult;
@@ -1853,38 +1853,38 @@ internal partial class Module1
     return confirmed;
   }
 
-  internal static unsafe msclr.iv* InitInstructionPageHandle(msclr.iv* self, InstructionPage _ptr)
+  internal static unsafe msclr.InstructionPageAutoRoot* InitInstructionPageHandle(msclr.InstructionPageAutoRoot* self, InstructionPage _ptr)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(_ptr);
     *(void**)self = handle.ToPointer();
     return self;
   }
 
-  internal static unsafe msclr.iv* AssignInstructionPage(msclr.iv* self, InstructionPage _right)
+  internal static unsafe msclr.InstructionPageAutoRoot* AssignInstructionPage(msclr.InstructionPageAutoRoot* self, InstructionPage _right)
   {
     ReplaceInstructionPage(self, _right);
     return self;
   }
 
-  internal static unsafe InstructionPage GetInstructionPage(msclr.iv* self)
+  internal static unsafe InstructionPage GetInstructionPage(msclr.InstructionPageAutoRoot* self)
   {
-    return GetInstructionPageTarget((iw*)self);
+    return GetInstructionPageTarget((InstructionPageRoot*)self);
   }
 
-  internal static unsafe msclr.iv* MoveAssignInstructionPage(msclr.iv* self, InstructionPage _right)
+  internal static unsafe msclr.InstructionPageAutoRoot* MoveAssignInstructionPage(msclr.InstructionPageAutoRoot* self, InstructionPage _right)
   {
     ReplaceInstructionPage(self, _right);
     return self;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool HasInstructionPage(msclr.iv* self)
+  internal static unsafe bool HasInstructionPage(msclr.InstructionPageAutoRoot* self)
   {
-    bool hasPage = (object)GetInstructionPageTarget((iw*)self) != null;
+    bool hasPage = (object)GetInstructionPageTarget((InstructionPageRoot*)self) != null;
     return hasPage;
   }
 
-  internal static unsafe iw* InitInstructionPage(iw* self, InstructionPage page)
+  internal static unsafe InstructionPageRoot* InitInstructionPage(InstructionPageRoot* self, InstructionPage page)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(page);
     *(void**)self = handle.ToPointer();
@@ -1893,7 +1893,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void FreeInstructionPage(iw* self)
+  internal static unsafe void FreeInstructionPage(InstructionPageRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -1902,32 +1902,32 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe InstructionPage GetInstructionPageTarget(iw* self)
+  internal static unsafe InstructionPage GetInstructionPageTarget(InstructionPageRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
     return (InstructionPage)handle.Target;
   }
 
-  internal static unsafe void ReplaceInstructionPage(msclr.iv* self, InstructionPage _new_ptr)
+  internal static unsafe void ReplaceInstructionPage(msclr.InstructionPageAutoRoot* self, InstructionPage _new_ptr)
   {
-    if ((object)GetInstructionPageTarget((iw*)self) != (object)_new_ptr)
+    if ((object)GetInstructionPageTarget((InstructionPageRoot*)self) != (object)_new_ptr)
     {
-      if ((object)GetInstructionPageTarget((iw*)self) != null)
+      if ((object)GetInstructionPageTarget((InstructionPageRoot*)self) != null)
       {
-        IDisposable disposable = (object)GetInstructionPageTarget((iw*)self) as IDisposable;
+        IDisposable disposable = (object)GetInstructionPageTarget((InstructionPageRoot*)self) as IDisposable;
         if (disposable != null)
         {
           disposable.Dispose();
         }
       }
-      SetInstructionPageTarget((iw*)self, _new_ptr);
+      SetInstructionPageTarget((InstructionPageRoot*)self, _new_ptr);
     }
   }
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe iw* SetInstructionPageTarget(iw* self, InstructionPage page)
+  internal static unsafe InstructionPageRoot* SetInstructionPageTarget(InstructionPageRoot* self, InstructionPage page)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -1935,12 +1935,12 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe std.tr1.gw* ConstructTupleNil(std.tr1.gw* self, std.tr1._Nil nil1, std.tr1._Nil nil2, std.tr1._Nil nil3, std.tr1._Nil nil4, std.tr1._Nil nil5, std.tr1._Nil nil6, std.tr1._Nil nil7, std.tr1._Nil nil8, std.tr1._Nil nil9, std.tr1._Nil nil10)
+  internal static unsafe std.tr1.EmptyTuple* ConstructTupleNil(std.tr1.EmptyTuple* self, std.tr1._Nil nil1, std.tr1._Nil nil2, std.tr1._Nil nil3, std.tr1._Nil nil4, std.tr1._Nil nil5, std.tr1._Nil nil6, std.tr1._Nil nil7, std.tr1._Nil nil8, std.tr1._Nil nil9, std.tr1._Nil nil10)
   {
     return self;
   }
 
-  internal static unsafe std.tr1.gw* CopyTupleNil(std.tr1.gw* self, std.tr1.gw* other)
+  internal static unsafe std.tr1.EmptyTuple* CopyTupleNil(std.tr1.EmptyTuple* self, std.tr1.EmptyTuple* other)
   {
     return self;
   }
@@ -1952,13 +1952,13 @@ internal partial class Module1
 
   internal static unsafe void HideOneClickWindow(COneClick* self)
   {
-    GetOneClickWindow((hj*)((nint)self + 12)).HideWindow();
+    GetOneClickWindow((OneClickWindowRoot*)((nint)self + 12)).HideWindow();
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool IsOneClickVisible(COneClick* self)
   {
-    return ((UIElement)GetOneClickWindow((hj*)((nint)self + 12))).IsVisible;
+    return ((UIElement)GetOneClickWindow((OneClickWindowRoot*)((nint)self + 12))).IsVisible;
   }
 
   internal static unsafe void OneClickNoOp1(COneClick* self)
@@ -1979,23 +1979,23 @@ internal partial class Module1
 
   internal static unsafe void DisableOneClickUi(COneClick* self)
   {
-    GetOneClickWindow((hj*)((nint)self + 12)).ViewModel.UiEnabled = false;
+    GetOneClickWindow((OneClickWindowRoot*)((nint)self + 12)).ViewModel.UiEnabled = false;
   }
 
   internal static unsafe void EnableOneClickUi(COneClick* self)
   {
-    GetOneClickWindow((hj*)((nint)self + 12)).ViewModel.UiEnabled = true;
+    GetOneClickWindow((OneClickWindowRoot*)((nint)self + 12)).ViewModel.UiEnabled = true;
   }
 
   /// <summary>
   /// Removes the first group whose id matches. Returns true whether or not a group was found.
   /// </summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool RemoveProfileGroup(COneClick* self, NativeCounterHandle* strGroupID)
+  internal static unsafe bool RemoveProfileGroup(COneClick* self, CString* strGroupID)
   {
-    ObservableCollection<ProfileGroupViewModel> groups = GetOneClickWindow((hj*)((nint)self + 4)).ViewModel.ProfileGroups;
-    uint length = (uint)GetStringLength((ATL.hp*)strGroupID);
-    char* chars = GetStringPointer((ATL.hp*)strGroupID);
+    ObservableCollection<ProfileGroupViewModel> groups = GetOneClickWindow((OneClickWindowRoot*)((nint)self + 4)).ViewModel.ProfileGroups;
+    uint length = (uint)GetStringLength((ATL.CSimpleStringT*)strGroupID);
+    char* chars = GetStringPointer((ATL.CSimpleStringT*)strGroupID);
     if (length > 2147483647u)
     {
       throw new ArgumentOutOfRangeException("Size of string exceeds INT_MAX.");
@@ -2006,7 +2006,7 @@ internal partial class Module1
       ProfileGroupViewModel group = groups[index];
       if (group.GroupId == groupId)
       {
-        OneClickWindow window = GetOneClickWindow((hj*)((nint)self + 4));
+        OneClickWindow window = GetOneClickWindow((OneClickWindowRoot*)((nint)self + 4));
         bool wasSelected = (object)group == (object)window.ViewModel.SelectedProfileGroup;
         groups.Remove(group);
         // When the removed group was selected, selection moves to the group now at the same index,
@@ -2026,7 +2026,7 @@ internal partial class Module1
           }
           if (next >= 0)
           {
-            GetOneClickWindow((hj*)((nint)self + 4)).ViewModel.SelectedProfileGroup = groups[next];
+            GetOneClickWindow((OneClickWindowRoot*)((nint)self + 4)).ViewModel.SelectedProfileGroup = groups[next];
           }
         }
         break;
@@ -2037,18 +2037,18 @@ internal partial class Module1
 
   internal static unsafe void SetAutoCollapse(COneClick* self, [MarshalAs(UnmanagedType.U1)] bool bAutoCollapse)
   {
-    GetOneClickWindow((hj*)((nint)self + 12)).EnableAutoCollapse = bAutoCollapse;
+    GetOneClickWindow((OneClickWindowRoot*)((nint)self + 12)).EnableAutoCollapse = bAutoCollapse;
   }
 
-  internal static unsafe msclr.hb* AssignOneClickWindow(msclr.hb* self, OneClickWindow _right)
+  internal static unsafe msclr.OneClickWindowAutoRoot* AssignOneClickWindow(msclr.OneClickWindowAutoRoot* self, OneClickWindow _right)
   {
     ReplaceOneClickWindow(self, _right);
     return self;
   }
 
-  internal static unsafe OneClickWindow GetOneClickWindowHandle(msclr.hb* self)
+  internal static unsafe OneClickWindow GetOneClickWindowHandle(msclr.OneClickWindowAutoRoot* self)
   {
-    return GetOneClickWindow((hj*)self);
+    return GetOneClickWindow((OneClickWindowRoot*)self);
   }
 
   /// <summary>
@@ -2056,23 +2056,23 @@ internal partial class Module1
   /// target is disposed when it implements IDisposable, and the same handle is retargeted rather
   /// than reallocated.
   /// </summary>
-  internal static unsafe void ReplaceOneClickWindow(msclr.hb* self, OneClickWindow _new_ptr)
+  internal static unsafe void ReplaceOneClickWindow(msclr.OneClickWindowAutoRoot* self, OneClickWindow _new_ptr)
   {
-    if ((object)GetOneClickWindow((hj*)self) != (object)_new_ptr)
+    if ((object)GetOneClickWindow((OneClickWindowRoot*)self) != (object)_new_ptr)
     {
-      if ((object)GetOneClickWindow((hj*)self) != null)
+      if ((object)GetOneClickWindow((OneClickWindowRoot*)self) != null)
       {
-        IDisposable disposable = (object)GetOneClickWindow((hj*)self) as IDisposable;
+        IDisposable disposable = (object)GetOneClickWindow((OneClickWindowRoot*)self) as IDisposable;
         if (disposable != null)
         {
           disposable.Dispose();
         }
       }
-      SetGcHandleWindow((hj*)self, _new_ptr);
+      SetGcHandleWindow((OneClickWindowRoot*)self, _new_ptr);
     }
   }
 
-  internal static unsafe std.ix* ResetIxVector(std.ix* self)
+  internal static unsafe std.GuidIconStringTupleVector* ResetTupleVector(std.GuidIconStringTupleVector* self)
   {
     *(int*)self = 0;
     *(int*)((nint)self + 4) = 0;
@@ -2080,12 +2080,12 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void DestroyIxVector(std.ix* self)
+  internal static unsafe void DestroyTupleVector(std.GuidIconStringTupleVector* self)
   {
     if (*(int*)self != 0)
     {
       OrphanAllIterators((std._Container_base0*)self);
-      DestroyTr1Range(*(std.tr1.iy**)self, *(std.tr1.iy**)((nint)self + 4), (NativeSlotCopier*)((nint)self + 12), default(std._Nonscalar_ptr_iterator_tag));
+      DestroyTr1Range(*(std.tr1.GuidIconStringTuple**)self, *(std.tr1.GuidIconStringTuple**)((nint)self + 4), (GuidIconStringTupleAllocator*)((nint)self + 12), default(std._Nonscalar_ptr_iterator_tag));
       delete(*(void**)self);
     }
     *(int*)self = 0;
@@ -2097,17 +2097,17 @@ internal partial class Module1
   /// Elements are 28 bytes, which is not a power of two, so the span is divided rather than
   /// shifted. Example: 84 bytes give 3 elements.
   /// </summary>
-  internal static unsafe uint GetIxVectorSize(std.ix* self)
+  internal static unsafe uint GetTupleVectorSize(std.GuidIconStringTupleVector* self)
   {
     return (uint)((*(int*)((nint)self + 4) - *(int*)self) / 28);
   }
 
-  internal static unsafe std.tr1.iy* GetIxAt(std.ix* self, uint _Pos)
+  internal static unsafe std.tr1.GuidIconStringTuple* GetTupleAt(std.GuidIconStringTupleVector* self, uint _Pos)
   {
-    return (std.tr1.iy*)((int)(_Pos * 28u) + *(int*)self);
+    return (std.tr1.GuidIconStringTuple*)((int)(_Pos * 28u) + *(int*)self);
   }
 
-  internal static unsafe msclr.hb* MoveOneClickWindow(msclr.hb* self, OneClickWindow _right)
+  internal static unsafe msclr.OneClickWindowAutoRoot* MoveOneClickWindow(msclr.OneClickWindowAutoRoot* self, OneClickWindow _right)
   {
     ReplaceOneClickWindow(self, _right);
     return self;
@@ -2115,7 +2115,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe hj* SetGcHandleWindow(hj* self, OneClickWindow window)
+  internal static unsafe OneClickWindowRoot* SetGcHandleWindow(OneClickWindowRoot* self, OneClickWindow window)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -2123,12 +2123,12 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void DestroyIxVectorItems(std.ix* self)
+  internal static unsafe void DestroyTupleVectorItems(std.GuidIconStringTupleVector* self)
   {
     if (*(int*)self != 0)
     {
       OrphanAllIterators((std._Container_base0*)self);
-      DestroyTr1Range(*(std.tr1.iy**)self, *(std.tr1.iy**)((nint)self + 4), (NativeSlotCopier*)((nint)self + 12), default(std._Nonscalar_ptr_iterator_tag));
+      DestroyTr1Range(*(std.tr1.GuidIconStringTuple**)self, *(std.tr1.GuidIconStringTuple**)((nint)self + 4), (GuidIconStringTupleAllocator*)((nint)self + 12), default(std._Nonscalar_ptr_iterator_tag));
       delete(*(void**)self);
     }
     *(int*)self = 0;
@@ -2136,7 +2136,7 @@ internal partial class Module1
     *(int*)((nint)self + 8) = 0;
   }
 
-  internal static unsafe std.jb* ResetJbVector(std.jb* self, NativeSlotCopier* _Al)
+  internal static unsafe std.GuidIconStringTupleVectorValue* ResetTupleVectorValue(std.GuidIconStringTupleVectorValue* self, GuidIconStringTupleAllocator* _Al)
   {
     *(int*)self = 0;
     *(int*)((nint)self + 4) = 0;
@@ -2144,27 +2144,27 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void DestroyJbVector(std.jb* self)
+  internal static unsafe void DestroyTupleVectorValue(std.GuidIconStringTupleVectorValue* self)
   {
   }
 
-  internal static unsafe NativeSlotCopier* GetIzAllocator(NativeSlotCopier* self)
+  internal static unsafe GuidIconStringTupleAllocator* GetTupleAllocator(GuidIconStringTupleAllocator* self)
   {
     return self;
   }
 
   [SpecialName]
-  internal static unsafe NativeSlotCopier* AssignIzAllocator(NativeSlotCopier* self, NativeSlotCopier* other)
+  internal static unsafe GuidIconStringTupleAllocator* AssignTupleAllocator(GuidIconStringTupleAllocator* self, GuidIconStringTupleAllocator* other)
   {
     return self;
   }
 
-  internal static unsafe void DestroyIxRange(std.ix* self, std.tr1.iy* _First, std.tr1.iy* _Last)
+  internal static unsafe void DestroyTupleVectorRange(std.GuidIconStringTupleVector* self, std.tr1.GuidIconStringTuple* _First, std.tr1.GuidIconStringTuple* _Last)
   {
-    DestroyTr1Range(_First, _Last, (NativeSlotCopier*)((nint)self + 12), default(std._Nonscalar_ptr_iterator_tag));
+    DestroyTr1Range(_First, _Last, (GuidIconStringTupleAllocator*)((nint)self + 12), default(std._Nonscalar_ptr_iterator_tag));
   }
 
-  internal static unsafe void FreeTr1Array(NativeSlotCopier* self, std.tr1.iy* _Ptr, uint count)
+  internal static unsafe void FreeTr1Array(GuidIconStringTupleAllocator* self, std.tr1.GuidIconStringTuple* _Ptr, uint count)
   {
     delete(_Ptr);
   }
@@ -2173,28 +2173,28 @@ internal partial class Module1
   /// Stores the three pointers themselves, so the tuple refers to the arguments rather than copying
   /// them, and they must outlive it.
   /// </summary>
-  internal static unsafe std.tr1.je* InitTr1Tuple(std.tr1.je* self, _GUID* _Ax0, HICON__** _Ax1, NativeCounterHandle* _Ax2)
+  internal static unsafe std.tr1.GuidIconStringTie* InitTr1Tuple(std.tr1.GuidIconStringTie* self, _GUID* _Ax0, HICON__** _Ax1, CString* _Ax2)
   {
     *(_GUID**)self = _Ax0;
     *(HICON__***)((nint)self + 4) = _Ax1;
-    *(NativeCounterHandle**)((nint)self + 4 + 4) = _Ax2;
+    *(CString**)((nint)self + 4 + 4) = _Ax2;
     return self;
   }
 
-  internal static unsafe void DestroyTr1Range(std.tr1.iy* _First, std.tr1.iy* _Last, NativeSlotCopier* _Al)
+  internal static unsafe void DestroyTr1Range(std.tr1.GuidIconStringTuple* _First, std.tr1.GuidIconStringTuple* _Last, GuidIconStringTupleAllocator* _Al)
   {
     DestroyTr1Range(_First, _Last, _Al, default(std._Nonscalar_ptr_iterator_tag));
   }
 
-  internal static unsafe std.tr1.je* InitTr1TupleFwd(std.tr1.je* self, _GUID* _Fx0, HICON__** _Fx1, NativeCounterHandle* _Fx2)
+  internal static unsafe std.tr1.GuidIconStringTie* InitTr1TupleFwd(std.tr1.GuidIconStringTie* self, _GUID* _Fx0, HICON__** _Fx1, CString* _Fx2)
   {
     *(_GUID**)self = _Fx0;
     *(HICON__***)((nint)self + 4) = _Fx1;
-    *(NativeCounterHandle**)((nint)self + 4 + 4) = _Fx2;
+    *(CString**)((nint)self + 4 + 4) = _Fx2;
     return self;
   }
 
-  internal static unsafe std._Nonscalar_ptr_iterator_tag GetTr1IteratorCategory(std.tr1.iy* first, std.tr1.iy* last)
+  internal static unsafe std._Nonscalar_ptr_iterator_tag GetTr1IteratorCategory(std.tr1.GuidIconStringTuple* first, std.tr1.GuidIconStringTuple* last)
   {
     return default(std._Nonscalar_ptr_iterator_tag);
   }
@@ -2203,17 +2203,17 @@ internal partial class Module1
   /// Only the string 20 bytes into each 28-byte element is released: the inner part starts at 16
   /// and the string is 4 bytes further. The other members are not released here.
   /// </summary>
-  internal static unsafe void DestroyTr1Range(std.tr1.iy* _First, std.tr1.iy* _Last, NativeSlotCopier* _Al, std._Nonscalar_ptr_iterator_tag category)
+  internal static unsafe void DestroyTr1Range(std.tr1.GuidIconStringTuple* _First, std.tr1.GuidIconStringTuple* _Last, GuidIconStringTupleAllocator* _Al, std._Nonscalar_ptr_iterator_tag category)
   {
     if (_First != _Last)
     {
       do
       {
-        std.tr1.jk* leaf;
-        std.tr1.ji* inner = (std.tr1.ji*)((nint)_First + 16);
-        leaf = (std.tr1.jk*)((nint)inner + 4);
-        ReleaseString((NativeCounterHandle*)leaf);
-        _First = (std.tr1.iy*)((nint)_First + 28);
+        std.tr1.StringTuple* leaf;
+        std.tr1.IconStringTuple* inner = (std.tr1.IconStringTuple*)((nint)_First + 16);
+        leaf = (std.tr1.StringTuple*)((nint)inner + 4);
+        ReleaseString((CString*)leaf);
+        _First = (std.tr1.GuidIconStringTuple*)((nint)_First + 28);
       }
       while (_First != _Last);
     }
@@ -2224,28 +2224,28 @@ internal partial class Module1
     return _Arg;
   }
 
-  internal static unsafe std.tr1.jf* InitTr1Bundle(std.tr1.jf* self, _GUID* _Fx0, HICON__** _Fx1, NativeCounterHandle* _Fx2, std.tr1._Nil* _Fx3, std.tr1._Nil* _Fx4, std.tr1._Nil* _Fx5, std.tr1._Nil* _Fx6, std.tr1._Nil* _Fx7, std.tr1._Nil* _Fx8, std.tr1._Nil* _Fx9)
+  internal static unsafe std.tr1.jf* InitTr1Bundle(std.tr1.jf* self, _GUID* _Fx0, HICON__** _Fx1, CString* _Fx2, std.tr1._Nil* _Fx3, std.tr1._Nil* _Fx4, std.tr1._Nil* _Fx5, std.tr1._Nil* _Fx6, std.tr1._Nil* _Fx7, std.tr1._Nil* _Fx8, std.tr1._Nil* _Fx9)
   {
     *(_GUID**)self = _Fx0;
     *(HICON__***)((nint)self + 4) = _Fx1;
-    *(NativeCounterHandle**)((nint)self + 4 + 4) = _Fx2;
+    *(CString**)((nint)self + 4 + 4) = _Fx2;
     return self;
   }
 
-  internal static unsafe void DestroyTr1Element(NativeSlotCopier* _Alval, std.tr1.iy* _Pdest)
+  internal static unsafe void DestroyTr1Element(GuidIconStringTupleAllocator* _Alval, std.tr1.GuidIconStringTuple* _Pdest)
   {
-    std.tr1.jk* leaf;
-    std.tr1.ji* inner = (std.tr1.ji*)((nint)_Pdest + 16);
-    leaf = (std.tr1.jk*)((nint)inner + 4);
-    ReleaseString((NativeCounterHandle*)leaf);
+    std.tr1.StringTuple* leaf;
+    std.tr1.IconStringTuple* inner = (std.tr1.IconStringTuple*)((nint)_Pdest + 16);
+    leaf = (std.tr1.StringTuple*)((nint)inner + 4);
+    ReleaseString((CString*)leaf);
   }
 
-  internal static unsafe void ReleaseTr1Element(NativeSlotCopier* self, std.tr1.iy* _Ptr)
+  internal static unsafe void ReleaseTr1Element(GuidIconStringTupleAllocator* self, std.tr1.GuidIconStringTuple* _Ptr)
   {
-    std.tr1.jk* leaf;
-    std.tr1.ji* inner = (std.tr1.ji*)((nint)_Ptr + 16);
-    leaf = (std.tr1.jk*)((nint)inner + 4);
-    ReleaseString((NativeCounterHandle*)leaf);
+    std.tr1.StringTuple* leaf;
+    std.tr1.IconStringTuple* inner = (std.tr1.IconStringTuple*)((nint)_Ptr + 16);
+    leaf = (std.tr1.StringTuple*)((nint)inner + 4);
+    ReleaseString((CString*)leaf);
   }
 
   internal static unsafe std.tr1._Nil* ForwardNil(std.tr1._Nil* _Arg)
@@ -2258,27 +2258,27 @@ internal partial class Module1
     *(int*)_Tx = *(int*)_Sx;
   }
 
-  internal static unsafe std.tr1.jj* ConstructTr1Pair(std.tr1.jj* self, std.tr1.jk* _Right)
+  internal static unsafe std.tr1.StringTie* ConstructTr1Pair(std.tr1.StringTie* self, std.tr1.StringTuple* _Right)
   {
     // Copy-constructs into the string that the first field points to, not into self.
-    CopyConstructString(*(NativeCounterHandle**)self, (NativeCounterHandle*)_Right);
+    CopyConstructString(*(CString**)self, (CString*)_Right);
     return self;
   }
 
-  internal static unsafe void DestroyTr1Item(std.tr1.iy* _Ptr)
+  internal static unsafe void DestroyTr1Item(std.tr1.GuidIconStringTuple* _Ptr)
   {
-    std.tr1.jk* leaf;
-    std.tr1.ji* inner = (std.tr1.ji*)((nint)_Ptr + 16);
-    leaf = (std.tr1.jk*)((nint)inner + 4);
-    ReleaseString((NativeCounterHandle*)leaf);
+    std.tr1.StringTuple* leaf;
+    std.tr1.IconStringTuple* inner = (std.tr1.IconStringTuple*)((nint)_Ptr + 16);
+    leaf = (std.tr1.StringTuple*)((nint)inner + 4);
+    ReleaseString((CString*)leaf);
   }
 
-  internal static unsafe void* ScalarDeleteTr1Item(std.tr1.iy* self, uint flags)
+  internal static unsafe void* ScalarDeleteTr1Item(std.tr1.GuidIconStringTuple* self, uint flags)
   {
-    std.tr1.jk* leaf;
-    std.tr1.ji* inner = (std.tr1.ji*)((nint)self + 16);
-    leaf = (std.tr1.jk*)((nint)inner + 4);
-    ReleaseString((NativeCounterHandle*)leaf);
+    std.tr1.StringTuple* leaf;
+    std.tr1.IconStringTuple* inner = (std.tr1.IconStringTuple*)((nint)self + 16);
+    leaf = (std.tr1.StringTuple*)((nint)inner + 4);
+    ReleaseString((CString*)leaf);
     if ((flags & 1u) != 0u)
     {
       delete(self);
@@ -2286,36 +2286,36 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe void ReleaseTr1Item(std.tr1.iy* self)
+  internal static unsafe void ReleaseTr1Item(std.tr1.GuidIconStringTuple* self)
   {
-    std.tr1.jk* leaf;
-    std.tr1.ji* inner = (std.tr1.ji*)((nint)self + 16);
-    leaf = (std.tr1.jk*)((nint)inner + 4);
-    ReleaseString((NativeCounterHandle*)leaf);
+    std.tr1.StringTuple* leaf;
+    std.tr1.IconStringTuple* inner = (std.tr1.IconStringTuple*)((nint)self + 16);
+    leaf = (std.tr1.StringTuple*)((nint)inner + 4);
+    ReleaseString((CString*)leaf);
   }
 
   internal static unsafe void ReleaseTr1Group(std.tr1.jg* self)
   {
-    std.tr1.jk* leaf;
-    std.tr1.ji* inner = (std.tr1.ji*)((nint)self + 16);
-    leaf = (std.tr1.jk*)((nint)inner + 4);
-    ReleaseString((NativeCounterHandle*)leaf);
+    std.tr1.StringTuple* leaf;
+    std.tr1.IconStringTuple* inner = (std.tr1.IconStringTuple*)((nint)self + 16);
+    leaf = (std.tr1.StringTuple*)((nint)inner + 4);
+    ReleaseString((CString*)leaf);
   }
 
-  internal static unsafe void ReleaseTr1Inner(std.tr1.ji* self)
+  internal static unsafe void ReleaseTr1Inner(std.tr1.IconStringTuple* self)
   {
-    std.tr1.jk* leaf = (std.tr1.jk*)((nint)self + 4);
-    ReleaseString((NativeCounterHandle*)leaf);
+    std.tr1.StringTuple* leaf = (std.tr1.StringTuple*)((nint)self + 4);
+    ReleaseString((CString*)leaf);
   }
 
-  internal static unsafe void ReleaseTr1Leaf(std.tr1.jk* self)
+  internal static unsafe void ReleaseTr1Leaf(std.tr1.StringTuple* self)
   {
-    ReleaseString((NativeCounterHandle*)self);
+    ReleaseString((CString*)self);
   }
 
-  internal static unsafe std.tr1.jj* InitTr1PairBundle(std.tr1.jj* self, NativeCounterHandle* _Fx0, std.tr1._Nil* _Fx1, std.tr1._Nil* _Fx2, std.tr1._Nil* _Fx3, std.tr1._Nil* _Fx4, std.tr1._Nil* _Fx5, std.tr1._Nil* _Fx6, std.tr1._Nil* _Fx7, std.tr1._Nil* _Fx8, std.tr1._Nil* _Fx9)
+  internal static unsafe std.tr1.StringTie* InitTr1PairBundle(std.tr1.StringTie* self, CString* _Fx0, std.tr1._Nil* _Fx1, std.tr1._Nil* _Fx2, std.tr1._Nil* _Fx3, std.tr1._Nil* _Fx4, std.tr1._Nil* _Fx5, std.tr1._Nil* _Fx6, std.tr1._Nil* _Fx7, std.tr1._Nil* _Fx8, std.tr1._Nil* _Fx9)
   {
-    *(NativeCounterHandle**)self = _Fx0;
+    *(CString**)self = _Fx0;
     return self;
   }
 
@@ -2324,25 +2324,25 @@ internal partial class Module1
     return _Arg;
   }
 
-  internal static unsafe void AssignString(NativeCounterHandle* _Tx, NativeCounterHandle* _Sx)
+  internal static unsafe void AssignString(CString* _Tx, CString* _Sx)
   {
     CopyConstructString(_Tx, _Sx);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool StringEqualsChars(NativeCounterHandle* str1, char* psz2)
+  internal static unsafe bool StringEqualsChars(CString* str1, char* psz2)
   {
     return CompareString(str1, psz2) == 0;
   }
 
-  internal static unsafe void PrepareNewCapture2(ManagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bVideoOnlyMode, [MarshalAs(UnmanagedType.U1)] bool bDisableVisualEffects)
+  internal static unsafe void PrepareNewCapture(ManagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bVideoOnlyMode, [MarshalAs(UnmanagedType.U1)] bool bDisableVisualEffects)
   {
-    GetRecordingUITarget((jt*)self).PrepareNewCapture(bVideoOnlyMode, bDisableVisualEffects);
+    GetRecordingUITarget((RecordingUIRoot*)self).PrepareNewCapture(bVideoOnlyMode, bDisableVisualEffects);
   }
 
-  internal static unsafe void SetAudioVolume2(ManagedRecorderUI* self, int nNormalizedSampleVolume)
+  internal static unsafe void SetAudioVolume(ManagedRecorderUI* self, int nNormalizedSampleVolume)
   {
-    GetRecordingUITarget((jt*)self).SetAudioVolume(nNormalizedSampleVolume);
+    GetRecordingUITarget((RecordingUIRoot*)self).SetAudioVolume(nNormalizedSampleVolume);
   }
 
   /// <summary>
@@ -2351,53 +2351,53 @@ internal partial class Module1
   /// </summary>
   internal static unsafe void SetVideoDuration(ManagedRecorderUI* self, uint dwDuration)
   {
-    GetRecordingUITarget((jt*)self).VideoDuration = (int)dwDuration;
+    GetRecordingUITarget((RecordingUIRoot*)self).VideoDuration = (int)dwDuration;
   }
 
   internal static unsafe void NotifyRecorderInitialized(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).RecorderInitialized();
+    GetRecordingUITarget((RecordingUIRoot*)self).RecorderInitialized();
   }
 
   internal static unsafe void NotifyRecorderStopped(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).RecorderStopped();
+    GetRecordingUITarget((RecordingUIRoot*)self).RecorderStopped();
   }
 
   internal static unsafe void NotifyRecorderPaused(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).RecorderPaused();
+    GetRecordingUITarget((RecordingUIRoot*)self).RecorderPaused();
   }
 
   internal static unsafe void NotifyRecorderCapture(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).RecorderCapture();
+    GetRecordingUITarget((RecordingUIRoot*)self).RecorderCapture();
   }
 
   internal static unsafe void NotifyCountdownBegin(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).RecorderCountdownBegin();
+    GetRecordingUITarget((RecordingUIRoot*)self).RecorderCountdownBegin();
   }
 
   internal static unsafe void NotifyRecorderReset(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).RecorderReset();
+    GetRecordingUITarget((RecordingUIRoot*)self).RecorderReset();
   }
 
   internal static unsafe int GetSelectedAudioDeviceId(ManagedRecorderUI* self)
   {
-    return GetRecordingUITarget((jt*)self).SelectedAudioDeviceId;
+    return GetRecordingUITarget((RecordingUIRoot*)self).SelectedAudioDeviceId;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool ConfirmCancelRecording2(ManagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bShowRestartButton)
+  internal static unsafe bool ConfirmCancelRecording(ManagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bShowRestartButton)
   {
-    return GetRecordingUITarget((jt*)self).ConfirmCancelRecording(bShowRestartButton);
+    return GetRecordingUITarget((RecordingUIRoot*)self).ConfirmCancelRecording(bShowRestartButton);
   }
 
-  internal static unsafe void ShowFinalizeMessage2(ManagedRecorderUI* self)
+  internal static unsafe void ShowFinalizeMessage(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).ShowFinalizeMessage();
+    GetRecordingUITarget((RecordingUIRoot*)self).ShowFinalizeMessage();
   }
 
   /// <summary>
@@ -2406,79 +2406,79 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool SetMuted(ManagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bMute)
   {
-    GetRecordingUITarget((jt*)self).Muted = bMute;
+    GetRecordingUITarget((RecordingUIRoot*)self).Muted = bMute;
     return true;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool SetMuteSystemAudio(ManagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bMute)
   {
-    GetRecordingUITarget((jt*)self).MuteSystemAudio = bMute;
+    GetRecordingUITarget((RecordingUIRoot*)self).MuteSystemAudio = bMute;
     return true;
   }
 
   internal static unsafe void DisableCancelRestartButtons(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).DisableButtonsCancelRestartDialog();
+    GetRecordingUITarget((RecordingUIRoot*)self).DisableButtonsCancelRestartDialog();
   }
 
-  internal static unsafe void UpdateDesktopImage2(ManagedRecorderUI* self)
+  internal static unsafe void UpdateDesktopImage(ManagedRecorderUI* self)
   {
-    GetRecordingUITarget((jt*)self).UpdateDesktopImage();
+    GetRecordingUITarget((RecordingUIRoot*)self).UpdateDesktopImage();
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool IsVideoMode(ManagedRecorderUI* self)
   {
-    return GetRecordingUITarget((jt*)self).IsVideoMode;
+    return GetRecordingUITarget((RecordingUIRoot*)self).IsVideoMode;
   }
 
-  internal static unsafe msclr.jr* InitGcHandleRecorder(msclr.jr* self, RecordingUI _ptr)
+  internal static unsafe msclr.RecordingUIAutoRoot* InitGcHandleRecorder(msclr.RecordingUIAutoRoot* self, RecordingUI _ptr)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(_ptr);
     *(void**)self = handle.ToPointer();
     return self;
   }
 
-  internal static unsafe msclr.jr* AssignRecordingUI(msclr.jr* self, RecordingUI _right)
+  internal static unsafe msclr.RecordingUIAutoRoot* AssignRecordingUI(msclr.RecordingUIAutoRoot* self, RecordingUI _right)
   {
     SetRecordingUI(self, _right);
     return self;
   }
 
-  internal static unsafe RecordingUI GetRecordingUI(msclr.jr* self)
+  internal static unsafe RecordingUI GetRecordingUI(msclr.RecordingUIAutoRoot* self)
   {
-    return GetRecordingUITarget((jt*)self);
+    return GetRecordingUITarget((RecordingUIRoot*)self);
   }
 
   /// <summary>
   /// The proxy is created on the first call and stored 4 bytes into self. Later calls return that
   /// proxy and ignore pNativeTarget.
   /// </summary>
-  internal static unsafe ManagedRecorderUI.delegate_proxy_type GetOrCreateDelegateProxy(msclr.delegate_map.@internal.js* self, ManagedRecorderUI* pNativeTarget)
+  internal static unsafe ManagedRecorderUI.delegate_proxy_type GetOrCreateDelegateProxy(msclr.delegate_map.@internal.DelegateProxyFactory* self, ManagedRecorderUI* pNativeTarget)
   {
-    msclr.delegate_map.@internal.js* proxySlot = (msclr.delegate_map.@internal.js*)((nint)self + 4);
-    if (GetProxyTarget((ju*)proxySlot) == null)
+    msclr.delegate_map.@internal.DelegateProxyFactory* proxySlot = (msclr.delegate_map.@internal.DelegateProxyFactory*)((nint)self + 4);
+    if (GetProxyTarget((DelegateProxyRoot*)proxySlot) == null)
     {
-      SetProxyTarget((ju*)proxySlot, new ManagedRecorderUI.delegate_proxy_type(pNativeTarget));
+      SetProxyTarget((DelegateProxyRoot*)proxySlot, new ManagedRecorderUI.delegate_proxy_type(pNativeTarget));
     }
-    return GetProxyTarget((ju*)proxySlot);
+    return GetProxyTarget((DelegateProxyRoot*)proxySlot);
   }
 
-  internal static unsafe msclr.jr* ReplaceRecordingUI(msclr.jr* self, RecordingUI _right)
+  internal static unsafe msclr.RecordingUIAutoRoot* ReplaceRecordingUI(msclr.RecordingUIAutoRoot* self, RecordingUI _right)
   {
     SetRecordingUI(self, _right);
     return self;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool HasRecordingUI(msclr.jr* self)
+  internal static unsafe bool HasRecordingUI(msclr.RecordingUIAutoRoot* self)
   {
-    bool hasRecorder = (object)GetRecordingUITarget((jt*)self) != null;
+    bool hasRecorder = (object)GetRecordingUITarget((RecordingUIRoot*)self) != null;
     return hasRecorder;
   }
 
-  internal static unsafe jt* InitRecordingHandle(jt* self, RecordingUI recorder)
+  internal static unsafe RecordingUIRoot* InitRecordingHandle(RecordingUIRoot* self, RecordingUI recorder)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(recorder);
     *(void**)self = handle.ToPointer();
@@ -2487,7 +2487,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void FreeRecordingHandle(jt* self)
+  internal static unsafe void FreeRecordingHandle(RecordingUIRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -2496,7 +2496,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe RecordingUI GetRecordingUITarget(jt* self)
+  internal static unsafe RecordingUI GetRecordingUITarget(RecordingUIRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -2508,7 +2508,7 @@ internal partial class Module1
   /// </summary>
   [SecuritySafeCritical]
   [DebuggerStepThrough]
-  internal static unsafe ju* InitProxyHandle(ju* self)
+  internal static unsafe DelegateProxyRoot* InitProxyHandle(DelegateProxyRoot* self)
   {
     IntPtr handle = (IntPtr)GCHandle.Alloc(null);
     *(void**)self = handle.ToPointer();
@@ -2517,7 +2517,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void FreeProxyHandle(ju* self)
+  internal static unsafe void FreeProxyHandle(DelegateProxyRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -2527,7 +2527,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe ju* SetProxyTarget(ju* self, ManagedRecorderUI.delegate_proxy_type proxy)
+  internal static unsafe DelegateProxyRoot* SetProxyTarget(DelegateProxyRoot* self, ManagedRecorderUI.delegate_proxy_type proxy)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -2536,7 +2536,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe ManagedRecorderUI.delegate_proxy_type GetProxyTarget(ju* self)
+  internal static unsafe ManagedRecorderUI.delegate_proxy_type GetProxyTarget(DelegateProxyRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -2544,32 +2544,32 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe ManagedRecorderUI.delegate_proxy_type GetProxyTargetAlt(ju* self)
+  internal static unsafe ManagedRecorderUI.delegate_proxy_type GetProxyTargetAlt(DelegateProxyRoot* self)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
     return (ManagedRecorderUI.delegate_proxy_type)handle.Target;
   }
 
-  internal static unsafe void SetRecordingUI(msclr.jr* self, RecordingUI _new_ptr)
+  internal static unsafe void SetRecordingUI(msclr.RecordingUIAutoRoot* self, RecordingUI _new_ptr)
   {
-    if ((object)GetRecordingUITarget((jt*)self) != (object)_new_ptr)
+    if ((object)GetRecordingUITarget((RecordingUIRoot*)self) != (object)_new_ptr)
     {
-      if ((object)GetRecordingUITarget((jt*)self) != null)
+      if ((object)GetRecordingUITarget((RecordingUIRoot*)self) != null)
       {
-        IDisposable disposable = (object)GetRecordingUITarget((jt*)self) as IDisposable;
+        IDisposable disposable = (object)GetRecordingUITarget((RecordingUIRoot*)self) as IDisposable;
         if (disposable != null)
         {
           disposable.Dispose();
         }
       }
-      SetRecordingHandle((jt*)self, _new_ptr);
+      SetRecordingHandle((RecordingUIRoot*)self, _new_ptr);
     }
   }
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe jt* SetRecordingHandle(jt* self, RecordingUI recorder)
+  internal static unsafe RecordingUIRoot* SetRecordingHandle(RecordingUIRoot* self, RecordingUI recorder)
   {
     IntPtr pointer = new IntPtr(*(void**)self);
     GCHandle handle = GCHandle.FromIntPtr(pointer);
@@ -2698,7 +2698,7 @@ internal partial class Module1
   [SpecialName]
   internal static unsafe CArchive* AssignArchive(CArchive* self, CArchive* arSrc)
   {
-    DestroyString((NativeCounterHandle*)((nint)self + 20));
+    ConstructString((CString*)((nint)self + 20));
     return self;
   }
 
@@ -2743,7 +2743,7 @@ internal partial class Module1
 
   internal static unsafe void RegisterExitCleanup()
   {
-    _atexit_m((delegate*<void>)(&azm));
+    _atexit_m((delegate*<void>)(&ReleaseManagedClassFactoriesAtExit));
   }
 
   /// <summary>
@@ -2795,13 +2795,13 @@ internal partial class Module1
 
   internal static unsafe AudioDevice* ConstructAudioDevice(AudioDevice* self)
   {
-    DestroyString((NativeCounterHandle*)self);
+    ConstructString((CString*)self);
     return self;
   }
 
   internal static unsafe void DestroyAudioDevice(AudioDevice* self)
   {
-    ReleaseString((NativeCounterHandle*)self);
+    ReleaseString((CString*)self);
   }
 
   /// <summary>
@@ -2809,23 +2809,23 @@ internal partial class Module1
   /// + 1 before the slot is written. Elements are 8 bytes: a string at 0 and an int at 4. Example:
   /// count 3 writes the slot at byte 24 and returns 3.
   /// </summary>
-  internal static unsafe int AddAudioDevice(tw* self, AudioDevice* newElement)
+  internal static unsafe int AddAudioDevice(AudioDeviceArray* self, AudioDevice* newElement)
   {
     int index = *(int*)((nint)self + 8);
     if (index < 0)
     {
       AfxThrowInvalidArgException();
     }
-    baj(self, index + 1, -1);
+    SetAudioDeviceArraySize(self, index + 1, -1);
     AudioDevice* slot = (AudioDevice*)(index * 8 + *(int*)((nint)self + 4));
-    CopyConstructString((NativeCounterHandle*)slot, (NativeCounterHandle*)newElement);
+    CopyConstructString((CString*)slot, (CString*)newElement);
     *(int*)((nint)slot + 4) = *(int*)((nint)newElement + 4);
     return index;
   }
 
   internal static unsafe void* ScalarDeleteAudioDevice(AudioDevice* self, uint flags)
   {
-    ReleaseString((NativeCounterHandle*)self);
+    ReleaseString((CString*)self);
     if ((flags & 1u) != 0u)
     {
       delete(self);
@@ -2837,7 +2837,7 @@ internal partial class Module1
   /// A negative index raises the invalid-argument exception. An index at or past the count grows
   /// the array first; for example, setting index 5 on 2 elements makes it 6 long.
   /// </summary>
-  internal static unsafe void SetAudioDeviceAt(tw* self, int nIndex, AudioDevice* newElement)
+  internal static unsafe void SetAudioDeviceAt(AudioDeviceArray* self, int nIndex, AudioDevice* newElement)
   {
     if (nIndex < 0)
     {
@@ -2845,16 +2845,16 @@ internal partial class Module1
     }
     if (nIndex >= *(int*)((nint)self + 8))
     {
-      baj(self, nIndex + 1, -1);
+      SetAudioDeviceArraySize(self, nIndex + 1, -1);
     }
     AudioDevice* slot = (AudioDevice*)(nIndex * 8 + *(int*)((nint)self + 4));
-    CopyConstructString((NativeCounterHandle*)slot, (NativeCounterHandle*)newElement);
+    CopyConstructString((CString*)slot, (CString*)newElement);
     *(int*)((nint)slot + 4) = *(int*)((nint)newElement + 4);
   }
 
   internal static unsafe AudioDevice* AssignAudioDevice(AudioDevice* self, AudioDevice* other)
   {
-    CopyConstructString((NativeCounterHandle*)self, (NativeCounterHandle*)other);
+    CopyConstructString((CString*)self, (CString*)other);
     *(int*)((nint)self + 4) = *(int*)((nint)other + 4);
     return self;
   }
@@ -2911,7 +2911,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe CUnmanagedRecorderUI* InitUnmanagedRecorder(CUnmanagedRecorderUI* self, NativeCounterHandle* strLanguageCode, [MarshalAs(UnmanagedType.U1)] bool bVideoFeatureAvailable)
+  internal static unsafe CUnmanagedRecorderUI* InitUnmanagedRecorder(CUnmanagedRecorderUI* self, CString* strLanguageCode, [MarshalAs(UnmanagedType.U1)] bool bVideoFeatureAvailable)
   {
     // If the 56-byte allocation fails, a null recorder is stored. If construction throws, the
     // block is freed and the exception propagates. The forwarding methods below dereference the
@@ -2923,7 +2923,7 @@ internal partial class Module1
     {
       if (memory != null)
       {
-        recorder = avh(memory, strLanguageCode, bVideoFeatureAvailable);
+        recorder = ConstructManagedRecorderUI(memory, strLanguageCode, bVideoFeatureAvailable);
       }
       else
       {
@@ -2943,21 +2943,21 @@ internal partial class Module1
   }
 
   /// <summary>
-  /// A null recorder is skipped. Otherwise avi runs before the memory is freed.
+  /// A null recorder is skipped. Otherwise DestroyManagedRecorderUI runs before the memory is freed.
   /// </summary>
   internal static unsafe void DestroyUnmanagedRecorder(CUnmanagedRecorderUI* self)
   {
     ManagedRecorderUI* recorder = *(ManagedRecorderUI**)self;
     if (recorder != null)
     {
-      avi(recorder);
+      DestroyManagedRecorderUI(recorder);
       delete(recorder);
     }
   }
 
   internal static unsafe void* ScalarDeleteRecorder(ManagedRecorderUI* self, uint flags)
   {
-    avi(self);
+    DestroyManagedRecorderUI(self);
     if ((flags & 1u) != 0u)
     {
       delete(self);
@@ -2967,12 +2967,12 @@ internal partial class Module1
 
   internal static unsafe void SetRecorderVolume(CUnmanagedRecorderUI* self, int nVolumeLevel)
   {
-    SetAudioVolume2(*(ManagedRecorderUI**)self, nVolumeLevel);
+    SetAudioVolume(*(ManagedRecorderUI**)self, nVolumeLevel);
   }
 
-  internal static unsafe void SetRecorderMuteState(CUnmanagedRecorderUI* self, NativeCounterHandle* strSelectedAudioDeviceName, bool* bMuteMic, bool* bMuteSystemAudio)
+  internal static unsafe void GetRecorderAudioSelection(CUnmanagedRecorderUI* self, CString* strSelectedAudioDeviceName, bool* bMuteMic, bool* bMuteSystemAudio)
   {
-    avn(*(ManagedRecorderUI**)self, strSelectedAudioDeviceName, bMuteMic, bMuteSystemAudio);
+    GetAudioSelection(*(ManagedRecorderUI**)self, strSelectedAudioDeviceName, bMuteMic, bMuteSystemAudio);
   }
 
   internal static unsafe void SetRecorderDuration(CUnmanagedRecorderUI* self, uint dwDuration)
@@ -3018,12 +3018,12 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool ConfirmRecorderCancel(CUnmanagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bShowRestartButton)
   {
-    return ConfirmCancelRecording2(*(ManagedRecorderUI**)self, bShowRestartButton);
+    return ConfirmCancelRecording(*(ManagedRecorderUI**)self, bShowRestartButton);
   }
 
   internal static unsafe void ShowRecorderFinalize(CUnmanagedRecorderUI* self)
   {
-    ShowFinalizeMessage2(*(ManagedRecorderUI**)self);
+    ShowFinalizeMessage(*(ManagedRecorderUI**)self);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -3045,12 +3045,12 @@ internal partial class Module1
 
   internal static unsafe void UpdateRecorderDesktop(CUnmanagedRecorderUI* self)
   {
-    UpdateDesktopImage2(*(ManagedRecorderUI**)self);
+    UpdateDesktopImage(*(ManagedRecorderUI**)self);
   }
 
   internal static unsafe void PrepareRecorderCapture(CUnmanagedRecorderUI* self, [MarshalAs(UnmanagedType.U1)] bool bVideoOnlyMode, [MarshalAs(UnmanagedType.U1)] bool bDisableVisualEffects)
   {
-    PrepareNewCapture2(*(ManagedRecorderUI**)self, bVideoOnlyMode, bDisableVisualEffects);
+    PrepareNewCapture(*(ManagedRecorderUI**)self, bVideoOnlyMode, bDisableVisualEffects);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -3231,22 +3231,22 @@ internal partial class Module1
   /// </summary>
   internal static void ThrowNestedModuleLoadError(Exception innerException, Exception nestedException)
   {
-    throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+    throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
   }
 
   internal static void ThrowModuleLoadError(string errorMessage)
   {
-    throw new b.ModuleLoadException(errorMessage);
+    throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
   }
 
   internal static void ThrowModuleLoadErrorWithInner(string errorMessage, Exception innerException)
   {
-    throw new b.ModuleLoadException(errorMessage, innerException);
+    throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
   }
 
   internal static void AddUninitializeHandler(EventHandler handler)
   {
-    b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
   }
 
   [SecuritySafeCritical]
@@ -3267,13 +3267,13 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool ShouldRunStartup()
   {
-    return bco() && !aix || bcp() && !aiz && __native_startup_state == __enative_startup_state.__uninitialized;
+    return HasPerProcessInitializers() && !InitializedPerProcess || HasNativeInitializers() && !InitializedNative && __native_startup_state == __enative_startup_state.__uninitialized;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool IsStartupPending()
   {
-    return aiy;
+    return EnteredDefaultAppDomain;
   }
 
   internal static void ResetUnloadRegistered()
@@ -3293,36 +3293,36 @@ internal partial class Module1
 
   internal static void ResetInitState()
   {
-    InitState = b.Progress.State.NotStarted;
+    InitState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void ResetLoadState()
   {
-    LoadState = b.Progress.State.NotStarted;
+    LoadState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void ResetCleanupState()
   {
-    CleanupState = b.Progress.State.NotStarted;
+    CleanupState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void ResetShutdownState()
   {
-    ShutdownState = b.Progress.State.NotStarted;
+    ShutdownState = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   [SecurityCritical]
-  internal static unsafe void ReportAppDomainInitFailure(b.LanguageSupport* self)
+  internal static unsafe void ReportAppDomainInitFailure(CrtImplementationDetails.LanguageSupport* self)
   {
-    // The message is stored before bcs runs, so a failure there reports the default-appdomain
-    // stage.
+    // The message is stored before InitializeDefaultAppDomain runs, so a failure there reports the
+    // default-appdomain stage.
     SetGcHandleMessage((ManagedHandle*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-    bcs();
+    InitializeDefaultAppDomain();
   }
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void RegisterUnloadEvents(b.LanguageSupport* self)
+  internal static unsafe void RegisterUnloadEvents(CrtImplementationDetails.LanguageSupport* self)
   {
     // The message is stored first, so a failure while adding the handler reports the
     // unload-registration stage.
@@ -3338,21 +3338,21 @@ internal partial class Module1
 
   /// <summary>
   /// Order matters: the exit callbacks run first, then the start flags are cleared. _cexit and the
-  /// reset to uninitialized happen only while aji is set. aji is then cleared, so a second call
-  /// skips them. The cookie is unused and the result is always 0.
+  /// reset to uninitialized happen only while InitializedNativeFromConstructor is set. It is then
+  /// cleared, so a second call skips them. The cookie is unused and the result is always 0.
   /// </summary>
   [SecurityCritical]
   internal static unsafe int RunModuleExitCallback(void* cookie)
   {
     _exit_callback();
-    aix = false;
-    if (aji)
+    InitializedPerProcess = false;
+    if (InitializedNativeFromConstructor)
     {
       _cexit();
       __native_startup_state = __enative_startup_state.__uninitialized;
-      aji = false;
+      InitializedNativeFromConstructor = false;
     }
-    aiz = false;
+    InitializedNative = false;
     return 0;
   }
 
@@ -3366,12 +3366,12 @@ internal partial class Module1
     if (UnloadRegistered != 0 && Interlocked.Exchange(ref UnloadGuard, 1) == 0)
     {
       // The decrement result is taken before the exit callbacks run. Only the caller that brings
-      // aja to zero calls bdj afterwards.
-      bool lastReference = Interlocked.Decrement(ref aja) == 0;
+      // AppDomainCount to zero calls CleanupModule afterwards.
+      bool lastReference = Interlocked.Decrement(ref AppDomainCount) == 0;
       RunAppExitCallback();
       if (lastReference)
       {
-        bdj();
+        CleanupModule();
       }
     }
   }
@@ -3383,15 +3383,15 @@ internal partial class Module1
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void HandleLoadFailure(b.LanguageSupport* self, Exception innerException)
+  internal static unsafe void HandleLoadFailure(CrtImplementationDetails.LanguageSupport* self, Exception innerException)
   {
     try
     {
-      bool lastReference = Interlocked.Decrement(ref aja) == 0;
+      bool lastReference = Interlocked.Decrement(ref AppDomainCount) == 0;
       RunAppExitCallback();
       if (lastReference)
       {
-        bdj();
+        CleanupModule();
       }
     }
     catch (Exception nestedException)
@@ -3401,14 +3401,14 @@ internal partial class Module1
   }
 
   [SecurityCritical]
-  internal static unsafe b.LanguageSupport* InitLanguageSupportHandle(b.LanguageSupport* self)
+  internal static unsafe CrtImplementationDetails.LanguageSupport* InitLanguageSupportHandle(CrtImplementationDetails.LanguageSupport* self)
   {
     InitGcHandleNull((ManagedHandle*)self);
     return self;
   }
 
   [SecurityCritical]
-  internal static unsafe void FreeLanguageSupportHandle(b.LanguageSupport* self)
+  internal static unsafe void FreeLanguageSupportHandle(CrtImplementationDetails.LanguageSupport* self)
   {
     FreeGcHandle((ManagedHandle*)self);
   }
@@ -3416,9 +3416,9 @@ internal partial class Module1
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void LoadModuleSafely(b.LanguageSupport* self)
+  internal static unsafe void LoadModuleSafely(CrtImplementationDetails.LanguageSupport* self)
   {
-    // Records whether aja was incremented, so the catch releases only a reference that was
+    // Records whether AppDomainCount was incremented, so the catch releases only a reference that was
     // actually taken.
     bool referenced = false;
     RuntimeHelpers.PrepareConstrainedRegions();
@@ -3429,17 +3429,17 @@ internal partial class Module1
       SetGcHandleMessage((ManagedHandle*)self, "The C++ module failed to load.\n");
       RuntimeHelpers.PrepareConstrainedRegions();
       // The increment sits in the finally of an empty try inside a constrained region. Such a
-      // finally runs without interruption by a thread abort, so aja and referenced always change
+      // finally runs without interruption by a thread abort, so AppDomainCount and referenced always change
       // together.
       try
       {
       }
       finally
       {
-        Interlocked.Increment(ref aja);
+        Interlocked.Increment(ref AppDomainCount);
         referenced = true;
       }
-      bdg(self);
+      InitializeModule(self);
     }
     catch (Exception error)
     {
@@ -3510,9 +3510,9 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static unsafe void SetManagedHandleValue(object value)
   {
-    // ManagedHandle is cleared before bdw receives the new value.
+    // ManagedHandle is cleared before StoreLockObject receives the new value.
     ManagedHandle = null;
-    bdw(value);
+    StoreLockObject(value);
   }
 
   [DebuggerStepThrough]
@@ -3520,7 +3520,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool HasLockObject()
   {
-    return bdx() != null;
+    return GetLockObject() != null;
   }
 
   [SecurityCritical]
@@ -3541,12 +3541,12 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static void DecrementReference()
   {
-    // Calls must pair with IncrementReference. bdy runs when the count reaches zero, and an
+    // Calls must pair with IncrementReference. FreeLockObject runs when the count reaches zero, and an
     // unpaired call takes the count below zero.
     ReferenceCount = ReferenceCount - 1;
     if (ReferenceCount == 0)
     {
-      bdy();
+      FreeLockObject();
     }
   }
 
@@ -3554,14 +3554,14 @@ internal partial class Module1
   [SecurityCritical]
   internal static void EnterLock()
   {
-    Monitor.Enter(bdx());
+    Monitor.Enter(GetLockObject());
   }
 
   [SecurityCritical]
   [DebuggerStepThrough]
   internal static void ExitLock()
   {
-    Monitor.Exit(bdx());
+    Monitor.Exit(GetLockObject());
   }
 
   [SecurityCritical]
@@ -3723,9 +3723,9 @@ internal partial class Module1
       // 128 bytes hold 32 four-byte entries, matching the size of 32 stored below. begin equal to
       // end marks the list as empty.
       IntPtr block = Marshal.AllocHGlobal(128);
-      ajn = (delegate*<void>*)EncodePointer(block.ToPointer());
-      ajo = ajn;
-      ajm = 32u;
+      __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+      __onexitend_m = __onexitbegin_m;
+      __exit_list_size = 32u;
       result = 1;
     }
     return result;
@@ -3749,7 +3749,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   internal static ModuleHandle GetThisModuleHandle()
   {
-    return typeof(b.ThisModule).Module.ModuleHandle;
+    return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
   }
 
   [DebuggerStepThrough]

@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal static class Progress
     {

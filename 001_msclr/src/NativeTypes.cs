@@ -39,18 +39,18 @@ internal struct AudioDevice { }
 internal struct WaveInHelper { }
 /// <summary>A CString: one 4-byte handle.</summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct NativeCounterHandle { }
+internal struct CString { }
 internal struct NativeWideString { }
-internal struct NativeRefCopier { }
-internal struct NativeReferenceCopier { }
-internal struct NativeHandleCopier { }
-internal struct NativeSlotCopier { }
+internal struct StringAllocator { }
+internal struct WideCharAllocator { }
+internal struct GuidAllocator { }
+internal struct GuidIconStringTupleAllocator { }
 internal struct NativeValueCopier { }
-internal struct hj { }
-internal struct iw { }
-internal struct jt { }
-internal struct ju { }
-internal struct tw { }
+internal struct OneClickWindowRoot { }
+internal struct InstructionPageRoot { }
+internal struct RecordingUIRoot { }
+internal struct DelegateProxyRoot { }
+internal struct AudioDeviceArray { }
 
 /// <summary>WAVEFORMATEX: 18 bytes, packed.</summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -154,33 +154,33 @@ namespace std
     internal struct _Iterator_base12 { }
     internal struct _Nonscalar_ptr_iterator_tag { }
     internal struct dd { }
-    internal struct fa { }
+    internal struct WideStringValue { }
     // Iterators: one 4-byte pointer, passed by value.
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct gt { }
+    internal struct GuidVectorIterator { }
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal struct gu { }
-    internal struct gz { }
-    internal struct ha { }
-    internal struct hg { }
-    internal struct hi { }
-    internal struct hk { }
-    internal struct hl { }
-    internal struct ix { }
-    internal struct jb { }
+    internal struct StringVectorIterator { }
+    internal struct GuidVector { }
+    internal struct StringVector { }
+    internal struct GuidVectorValue { }
+    internal struct StringVectorValue { }
+    internal struct GuidVectorConstIterator { }
+    internal struct StringVectorConstIterator { }
+    internal struct GuidIconStringTupleVector { }
+    internal struct GuidIconStringTupleVectorValue { }
 
     namespace tr1
     {
         internal struct _Ignore { }
         internal struct _Nil { }
-        internal struct gw { }
-        internal struct iy { }
-        internal struct je { }
+        internal struct EmptyTuple { }
+        internal struct GuidIconStringTuple { }
+        internal struct GuidIconStringTie { }
         internal struct jf { }
         internal struct jg { }
-        internal struct ji { }
-        internal struct jj { }
-        internal struct jk { }
+        internal struct IconStringTuple { }
+        internal struct StringTie { }
+        internal struct StringTuple { }
     }
 }
 
@@ -199,27 +199,27 @@ namespace ATL
     internal struct dr { }
     internal struct em { }
     internal struct en { }
-    internal struct eo { }
-    internal struct ep { }
-    internal struct eq { }
-    internal struct er { }
-    internal struct hp { }
+    internal struct CComPtrPropertyStore { }
+    internal struct NoAddRefReleasePropertyStore { }
+    internal struct CComPtrDeviceEnumerator { }
+    internal struct NoAddRefReleaseDeviceEnumerator { }
+    internal struct CSimpleStringT { }
 }
 
 namespace msclr
 {
-    internal struct hb { }
-    internal struct iv { }
-    internal struct jr { }
+    internal struct OneClickWindowAutoRoot { }
+    internal struct InstructionPageAutoRoot { }
+    internal struct RecordingUIAutoRoot { }
 
     namespace interop.details
     {
-        internal struct ie { }
+        internal struct CharBuffer { }
     }
 
     namespace delegate_map.@internal
     {
-        internal struct js { }
+        internal struct DelegateProxyFactory { }
     }
 }
 
