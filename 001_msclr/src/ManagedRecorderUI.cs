@@ -10,7 +10,7 @@ public struct ManagedRecorderUI
     public class delegate_proxy_type
     {
 
-        public unsafe void ResizeEventManagedCallback(System.Drawing.Rectangle arg0, int arg1)
+        public unsafe void ResizeEventManagedCallback(System.Drawing.Rectangle area, int monitor)
         {
             // Forwards the resize event to the native object. It throws once detach has cleared
             // the target, so the native side must detach before it is destroyed.
@@ -19,7 +19,7 @@ public struct ManagedRecorderUI
             {
                 throw new System.ArgumentNullException("Delegate call failed: Native sink was not attached or has already detached from the managed proxy (m_p_native_target == NULL). Hint: see if native sink was destructed or not constructed properly");
             }
-            Module1.ResizeEventNative(ptrNative_target, arg0, arg1);
+            Module1.ResizeEventNative(ptrNative_target, area, monitor);
         }
 
         unsafe ManagedRecorderUI* m_p_native_target;

@@ -1083,8 +1083,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool HasOneClickWindow(msclr.OneClickWindowAutoRoot* self)
   {
-    bool hasWindow = (object)GetOneClickWindow((OneClickWindowRoot*)self) != null;
-    return hasWindow;
+    return GetOneClickWindow((OneClickWindowRoot*)self) != null;
   }
 
   internal static unsafe OneClickWindowRoot* InitGcHandleWindow(OneClickWindowRoot* self, OneClickWindow window)
@@ -1802,8 +1801,7 @@ internal partial class Module1
   /// </summary>
   internal static unsafe Guid ToSystemGuid(_GUID* from)
   {
-    Guid result = new Guid(*(uint*)from, *(ushort*)((nint)from + 4), *(ushort*)((nint)from + 6), *(byte*)((nint)from + 8), *(byte*)((nint)from + 9), *(byte*)((nint)from + 10), *(byte*)((nint)from + 11), *(byte*)((nint)from + 12), *(byte*)((nint)from + 13), *(byte*)((nint)from + 14), *(byte*)((nint)from + 15));
-    return result;
+    return new Guid(*(uint*)from, *(ushort*)((nint)from + 4), *(ushort*)((nint)from + 6), *(byte*)((nint)from + 8), *(byte*)((nint)from + 9), *(byte*)((nint)from + 10), *(byte*)((nint)from + 11), *(byte*)((nint)from + 12), *(byte*)((nint)from + 13), *(byte*)((nint)from + 14), *(byte*)((nint)from + 15));
   }
 
   /// <summary>
@@ -1880,8 +1878,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool HasInstructionPage(msclr.InstructionPageAutoRoot* self)
   {
-    bool hasPage = (object)GetInstructionPageTarget((InstructionPageRoot*)self) != null;
-    return hasPage;
+    return GetInstructionPageTarget((InstructionPageRoot*)self) != null;
   }
 
   internal static unsafe InstructionPageRoot* InitInstructionPage(InstructionPageRoot* self, InstructionPage page)
@@ -1915,7 +1912,7 @@ internal partial class Module1
     {
       if ((object)GetInstructionPageTarget((InstructionPageRoot*)self) != null)
       {
-        IDisposable disposable = (object)GetInstructionPageTarget((InstructionPageRoot*)self) as IDisposable;
+        IDisposable disposable = GetInstructionPageTarget((InstructionPageRoot*)self) as IDisposable;
         if (disposable != null)
         {
           disposable.Dispose();
@@ -2062,7 +2059,7 @@ internal partial class Module1
     {
       if ((object)GetOneClickWindow((OneClickWindowRoot*)self) != null)
       {
-        IDisposable disposable = (object)GetOneClickWindow((OneClickWindowRoot*)self) as IDisposable;
+        IDisposable disposable = GetOneClickWindow((OneClickWindowRoot*)self) as IDisposable;
         if (disposable != null)
         {
           disposable.Dispose();
@@ -2474,8 +2471,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool HasRecordingUI(msclr.RecordingUIAutoRoot* self)
   {
-    bool hasRecorder = (object)GetRecordingUITarget((RecordingUIRoot*)self) != null;
-    return hasRecorder;
+    return GetRecordingUITarget((RecordingUIRoot*)self) != null;
   }
 
   internal static unsafe RecordingUIRoot* InitRecordingHandle(RecordingUIRoot* self, RecordingUI recorder)
@@ -2557,7 +2553,7 @@ internal partial class Module1
     {
       if ((object)GetRecordingUITarget((RecordingUIRoot*)self) != null)
       {
-        IDisposable disposable = (object)GetRecordingUITarget((RecordingUIRoot*)self) as IDisposable;
+        IDisposable disposable = GetRecordingUITarget((RecordingUIRoot*)self) as IDisposable;
         if (disposable != null)
         {
           disposable.Dispose();
@@ -3071,7 +3067,7 @@ internal partial class Module1
     {
       // Stops at the first failure and returns 0. Headers prepared before it stay prepared, and
       // the flag at 20 is not set.
-      if (waveInPrepareHeader(*device, headers[index], 32u) != 0u)
+      if (waveInPrepareHeader(*device, headers[index], WaveHeaderSize) != 0u)
       {
         return 0;
       }
@@ -3252,8 +3248,7 @@ internal partial class Module1
   [SecuritySafeCritical]
   internal static unsafe Guid ToManagedGuid(_GUID* guid)
   {
-    Guid result = new Guid(*(uint*)guid, *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
-    return result;
+    return new Guid(*(uint*)guid, *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
   }
 
   [SecuritySafeCritical]

@@ -21,10 +21,9 @@ namespace msclr
 
             protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
             {
-                bool called_from_dispose = disposing;
                 // Owned items are disposed only on explicit Dispose. This class has no finalizer,
                 // so each marshaler's own finalizer covers the case where it is never disposed.
-                if (called_from_dispose)
+                if (disposing)
                 {
                     foreach (Object item in this._clean_up_list)
                     {

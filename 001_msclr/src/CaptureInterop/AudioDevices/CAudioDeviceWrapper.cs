@@ -11,19 +11,19 @@ namespace CaptureInterop.AudioDevices
     /// </summary>
     public class CAudioDeviceWrapper : IAudioDevices, IDisposable
     {
-        private bool _bDontAllowBuildingDeviceList;
+        private bool _bAllowBuildingDeviceList;
 
         public CAudioDeviceWrapper([MarshalAs(UnmanagedType.U1)] bool dontAllowDevices)
         {
-            // The flag is stored inverted: passing false sets the field to true, and only then are
-            // devices listed. Passing true always yields an empty list.
-            _bDontAllowBuildingDeviceList = (dontAllowDevices == false);
+            // Devices are listed only when they are not disallowed. Passing true always yields an
+            // empty list.
+            _bAllowBuildingDeviceList = (dontAllowDevices == false);
         }
 
         public virtual List<AudioDeviceContainer> GetAudioDevices()
         {
             List<AudioDeviceContainer> result = new List<AudioDeviceContainer>();
-            if (_bDontAllowBuildingDeviceList)
+            if (_bAllowBuildingDeviceList)
             {
                 List<MasterAudioDevice> refMasterAudioDeviceList = AudioSystemHelper.GetAudioDevices();
                 foreach (MasterAudioDevice masterAudioDevice in refMasterAudioDeviceList)

@@ -46,8 +46,8 @@ namespace CaptureInterop.AudioDevices
 
         public void RunVolumeListener()
         {
-            DeviceVolumeListener _volumeListener = new DeviceVolumeListener(_deviceIndex, this);
-            _volumeListener.RunListener();
+            DeviceVolumeListener volumeListener = new DeviceVolumeListener(_deviceIndex, this);
+            volumeListener.RunListener();
         }
 
         public string DeviceName
@@ -91,14 +91,14 @@ namespace CaptureInterop.AudioDevices
             raise_VolumeUpdated(newVolume);
         }
 
-        protected virtual void raise_VolumeUpdated(int value0)
+        protected virtual void raise_VolumeUpdated(int volume)
         {
             // The handler is copied to a local first, so a subscriber removed on another thread
             // cannot turn it null between the check and the call.
             VolumeUpdatedDelegate handler = _volumeUpdated;
             if (handler != null)
             {
-                handler(value0);
+                handler(volume);
             }
         }
 
@@ -107,8 +107,8 @@ namespace CaptureInterop.AudioDevices
             // Each call starts a new background listener. Calling it twice runs two listeners on
             // the same device. A stopped device's flag is cleared first, so it reports again.
             Canceled = false;
-            DeviceVolumeListener _volumeListener = new DeviceVolumeListener(_deviceIndex, this);
-            _volumeListener.RunListener();
+            DeviceVolumeListener volumeListener = new DeviceVolumeListener(_deviceIndex, this);
+            volumeListener.RunListener();
         }
 
         public void StopVolumeListening()
