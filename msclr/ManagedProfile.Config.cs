@@ -31,13 +31,13 @@ public partial class ManagedProfile
             {
                 return;
             }
-            _Name = Module1.StringFromAtlString((CString*)(profile + 52));
+            _Name = NativeModule.StringFromAtlString((CString*)(profile + 52));
             _captureMode = (CaptureMode)(*(int*)(profile + 8));
             std.GuidVector* outputs = (std.GuidVector*)(profile + 12);
             var outputIds = new List<Guid>();
-            for (uint index = 0; index < Module1.GetVectorSize(outputs); index++)
+            for (uint index = 0; index < NativeModule.GetVectorSize(outputs); index++)
             {
-                outputIds.Add(Module1.ToSystemGuid(Module1.GetGuidAt(outputs, index)));
+                outputIds.Add(NativeModule.ToSystemGuid(NativeModule.GetGuidAt(outputs, index)));
             }
             _Outputs = outputIds;
             _hotKey = KeyInterop.KeyFromVirtualKey(*(int*)(profile + 44));
@@ -99,7 +99,7 @@ public partial class ManagedProfile
         byte* profileId = stackalloc byte[4];
         fixed (char* chars = _ProfileId ?? "")
         {
-            Module1.ConstructStringFromChars((CString*)profileId, chars);
+            NativeModule.ConstructStringFromChars((CString*)profileId, chars);
         }
         try
         {
@@ -108,7 +108,7 @@ public partial class ManagedProfile
         }
         finally
         {
-            Module1.ReleaseString((CString*)profileId);
+            NativeModule.ReleaseString((CString*)profileId);
         }
     }
 
@@ -123,7 +123,7 @@ public partial class ManagedProfile
         {
             foreach (int offset in new[] { 4, 52, 56, 60 })
             {
-                Module1.ConstructStringFromChars((CString*)(profile + offset), empty);
+                NativeModule.ConstructStringFromChars((CString*)(profile + offset), empty);
             }
         }
     }
@@ -132,9 +132,9 @@ public partial class ManagedProfile
     {
         foreach (int offset in new[] { 4, 52, 56, 60 })
         {
-            Module1.ReleaseString((CString*)(profile + offset));
+            NativeModule.ReleaseString((CString*)(profile + offset));
         }
-        Module1.ReleaseVectorBase((std.GuidVector*)(profile + 12));
-        Module1.DestroyHandleVector((std.StringVector*)(profile + 28));
+        NativeModule.ReleaseVectorBase((std.GuidVector*)(profile + 12));
+        NativeModule.DestroyHandleVector((std.StringVector*)(profile + 28));
     }
 }

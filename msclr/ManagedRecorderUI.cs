@@ -19,7 +19,7 @@ public struct ManagedRecorderUI
             {
                 throw new System.ArgumentNullException("Delegate call failed: Native sink was not attached or has already detached from the managed proxy (m_p_native_target == NULL). Hint: see if native sink was destructed or not constructed properly");
             }
-            Module1.ResizeEventNative(ptrNative_target, area, monitor);
+            NativeModule.ResizeEventNative(ptrNative_target, area, monitor);
         }
 
         unsafe ManagedRecorderUI* m_p_native_target;

@@ -1,4 +1,4 @@
-// The C++ runtime's implementation-detail types that the start-up glue of Module1 uses.
+// The C++ runtime's implementation-detail types that the start-up glue of NativeModule uses.
 using System;
 using System.Collections.Generic;
 

@@ -26,11 +26,11 @@ namespace msclr
                 {
                     // Both branches free the pointer. Dispose also suppresses finalization, so the
                     // buffer is freed once.
-                    Module1.FreeBuffer((void*)_ptr);
+                    NativeModule.FreeBuffer((void*)_ptr);
                 }
                 else
                 {
-                    Module1.FreeBuffer((void*)_ptr);
+                    NativeModule.FreeBuffer((void*)_ptr);
                 }
             }
 

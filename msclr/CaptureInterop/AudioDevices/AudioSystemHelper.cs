@@ -25,7 +25,7 @@ namespace CaptureInterop.AudioDevices
         public static List<MasterAudioDevice> GetAudioDevices()
         {
             List<MasterAudioDevice> audioDevicesList = new List<MasterAudioDevice>();
-            uint deviceCount = Module1.waveInGetNumDevs();
+            uint deviceCount = NativeModule.waveInGetNumDevs();
             // deviceIndex is an int compared against a uint count, so the comparison is done as
             // long and cannot wrap.
             for (int deviceIndex = 0; deviceIndex < deviceCount; deviceIndex++)

@@ -16,8 +16,8 @@ namespace CaptureInterop.AudioDevices
         unsafe private void RunVolumeListener(object sender, DoWorkEventArgs e)
         {
             tWAVEFORMATEX* format = GetWaveFormat();
-            void* waveInEvent = Module1.CreateEventW(null, 0, 0, null);
-            WaveInHelper* waveInHelper = (WaveInHelper*)Module1.AllocateMemory(WaveInHelperSize);
+            void* waveInEvent = NativeModule.CreateEventW(null, 0, 0, null);
+            WaveInHelper* waveInHelper = (WaveInHelper*)NativeModule.AllocateMemory(WaveInHelperSize);
             HWAVEIN__* waveInHandle = null;
             try
             {
@@ -26,7 +26,7 @@ namespace CaptureInterop.AudioDevices
                     *(int*)((byte*)waveInHelper + offset) = 0;
                 }
                 if (waveInEvent == null || !InitializeWaveResources(&waveInHandle, waveInEvent, waveInHelper, format)
-                    || !SystemCallSucceeded(Module1.waveInStart(waveInHandle)))
+                    || !SystemCallSucceeded(NativeModule.waveInStart(waveInHandle)))
                 {
                     return;
                 }
@@ -35,14 +35,14 @@ namespace CaptureInterop.AudioDevices
                 uint next = 1;
                 while (!_device.Canceled)
                 {
-                    if (Module1.WaitForSingleObject(waveInEvent, 100) != WAIT_OBJECT_0)
+                    if (NativeModule.WaitForSingleObject(waveInEvent, 100) != WAIT_OBJECT_0)
                     {
                         continue;
                     }
                     while (!_device.Canceled && (headers[next]->dwFlags & WHDR_DONE) != 0)
                     {
                         _device.UpdateVolume(GetMaxVolumeAsPercentageFromRawData(headers[next]->dwBytesRecorded, (byte*)headers[next]->lpData));
-                        Module1.AddBuffer(waveInHelper);
+                        NativeModule.AddBuffer(waveInHelper);
                         next = (next + 1) % 16;
                     }
                 }
@@ -51,25 +51,25 @@ namespace CaptureInterop.AudioDevices
             {
                 if (waveInHandle != null)
                 {
-                    Module1.waveInReset(waveInHandle);
+                    NativeModule.waveInReset(waveInHandle);
                     wavehdr_tag** headers = (wavehdr_tag**)((byte*)waveInHelper + 88);
                     for (int index = 0; index < 16; index++)
                     {
                         if (headers[index] != null)
                         {
-                            Module1.waveInUnprepareHeader(waveInHandle, headers[index], 32);
+                            NativeModule.waveInUnprepareHeader(waveInHandle, headers[index], 32);
                         }
                     }
-                    Module1.waveInClose(waveInHandle);
+                    NativeModule.waveInClose(waveInHandle);
                 }
-                Module1.FreeWaveBuffers(waveInHelper);
-                Module1.ClearWaveHeaders(waveInHelper);
-                Module1.delete(waveInHelper);
+                NativeModule.FreeWaveBuffers(waveInHelper);
+                NativeModule.ClearWaveHeaders(waveInHelper);
+                NativeModule.delete(waveInHelper);
                 if (waveInEvent != null)
                 {
-                    Module1.CloseHandle(waveInEvent);
+                    NativeModule.CloseHandle(waveInEvent);
                 }
-                Module1.delete(format);
+                NativeModule.delete(format);
             }
         }
     }

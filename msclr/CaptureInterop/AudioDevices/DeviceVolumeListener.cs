@@ -64,7 +64,7 @@ namespace CaptureInterop.AudioDevices
         unsafe private tWAVEFORMATEX* GetWaveFormat()
         {
             // 18 bytes matches the size of WAVEFORMATEX, fields included.
-            tWAVEFORMATEX* pWaveFormat = (tWAVEFORMATEX*)Module1.AllocateMemory(18);
+            tWAVEFORMATEX* pWaveFormat = (tWAVEFORMATEX*)NativeModule.AllocateMemory(18);
             pWaveFormat->wFormatTag = WAVE_FORMAT_PCM;
             pWaveFormat->nChannels = 1;
             pWaveFormat->nSamplesPerSec = 44100;
@@ -88,14 +88,14 @@ namespace CaptureInterop.AudioDevices
             // MMSYSERR_NOERROR counts as success.
             for (int i = 0; i < 10; i++)
             {
-                result = Module1.waveInOpen(waveInHandle, (uint)_deviceIndex, format, waveInEvent, 0, CALLBACK_EVENT);
+                result = NativeModule.waveInOpen(waveInHandle, (uint)_deviceIndex, format, waveInEvent, 0, CALLBACK_EVENT);
                 if (result == MMSYSERR_NOERROR || result == WAVERR_SYNC)
                 {
                     break;
                 }
                 else
                 {
-                    Module1.Sleep(200);
+                    NativeModule.Sleep(200);
                 }
             }
 
@@ -124,7 +124,7 @@ namespace CaptureInterop.AudioDevices
             bool result = true;
             for (uint i = 0; i < c_buffersNum; i++)
             {
-                if (0 == Module1.AddBuffer(waveInHelper))
+                if (0 == NativeModule.AddBuffer(waveInHelper))
                 {
                     result = false;
                     break;
@@ -150,7 +150,7 @@ namespace CaptureInterop.AudioDevices
 
             // The steps run in order and the chain stops at the first failure: open the device,
             // bind the helper with the buffer size, prepare headers, then queue the buffers.
-            if (TryOpenWaveDevice(waveInHandle, format, waveInEvent) && Module1.OpenWaveIn(waveInHelper, *waveInHandle, size) != 0 && Module1.PrepareWaveHeaders(waveInHelper) != 0)
+            if (TryOpenWaveDevice(waveInHandle, format, waveInEvent) && NativeModule.OpenWaveIn(waveInHelper, *waveInHandle, size) != 0 && NativeModule.PrepareWaveHeaders(waveInHelper) != 0)
             {
 
                 return InitializeBuffersForRecording(waveInHelper);

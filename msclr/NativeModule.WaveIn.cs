@@ -1,6 +1,6 @@
 // The waveIn buffers of a DeviceVolumeListener, kept in a WaveInHelper: the device at 4, the current
 // header index at 12, the prepared flag at 20, 16 buffer pointers from 24 and 16 header pointers from 88.
-internal partial class Module1
+internal partial class NativeModule
 {
   private const uint GMEM_FIXED_ZEROINIT = 0x0040u;
   private const uint WaveHeaderSize = 32u;

@@ -6,7 +6,7 @@ using System.Security;
 // The C++ runtime's start-up and exit glue for this module: state flags, the lock object behind the
 // exit lists, and the lists of functions to run when the module or the application domain goes away.
 // A C# assembly has no module constructor to start it: LoadModuleSafely is its entry.
-internal partial class Module1
+internal partial class NativeModule
 {
   /// <summary>DllMain's reason while it runs; uint.MaxValue outside it.</summary>
   internal static uint __native_dllmain_reason = uint.MaxValue;

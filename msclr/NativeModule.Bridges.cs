@@ -5,7 +5,7 @@ using CaptureDotNet.RecorderUI;
 using CaptureDotNet.Tutorial;
 
 // Constructors and destructors of the native classes that bridge the engine to its WPF windows.
-internal partial class Module1
+internal partial class NativeModule
 {
   [UnmanagedFunctionPointer(CallingConvention.ThisCall)]
   private unsafe delegate void OneClickAction(COneClick* self);

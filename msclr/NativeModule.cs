@@ -11,7 +11,7 @@ using CaptureDotNet;
 using CaptureDotNet.RecorderUI;
 using CaptureDotNet.Tutorial;
 
-internal partial class Module1
+internal partial class NativeModule
 {
   /// <summary>
   /// FixedAddressValueType keeps each of these statics at one fixed address, so pointers taken to
