@@ -135,6 +135,6 @@ public partial class ManagedProfile
             NativeModule.ReleaseString((CString*)(profile + offset));
         }
         NativeModule.ReleaseVectorBase((std.GuidVector*)(profile + 12));
-        NativeModule.DestroyHandleVector((std.StringVector*)(profile + 28));
+        NativeModule.DestroyStringVector((std.StringVector*)(profile + 28));
     }
 }

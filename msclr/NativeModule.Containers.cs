@@ -105,14 +105,14 @@ internal partial class NativeModule
     }
     std.StringVector* strings = (std.StringVector*)((nint)self + 28);
     std.StringVector* otherStrings = (std.StringVector*)((nint)other + 28);
-    uint stringCount = GetHandleVectorSize(strings);
-    if (stringCount != GetHandleVectorSize(otherStrings))
+    uint stringCount = GetStringVectorSize(strings);
+    if (stringCount != GetStringVectorSize(otherStrings))
     {
       return false;
     }
     for (uint index = 0; index < stringCount; index++)
     {
-      if (!StringsEqual(GetHandleAt(strings, index), GetHandleAt(otherStrings, index)))
+      if (!StringsEqual(GetStringAt(strings, index), GetStringAt(otherStrings, index)))
       {
         return false;
       }
@@ -140,15 +140,15 @@ internal partial class NativeModule
     CString* rightEnd = *(CString**)((nint)_Right + 4);
     CString* begin = *(CString**)self;
     CString* end = *(CString**)((nint)self + 4);
-    uint newCount = GetHandleVectorSize(_Right);
-    uint oldCount = GetHandleVectorSize(self);
+    uint newCount = GetStringVectorSize(_Right);
+    uint oldCount = GetStringVectorSize(self);
     if (newCount <= oldCount)
     {
       CString* newEnd = AssignStrings(rightBegin, rightEnd, begin);
       DestroyStringRange(self, newEnd, end);
       *(CString**)((nint)self + 4) = newEnd;
     }
-    else if (newCount <= GetHandleVectorCapacity(self))
+    else if (newCount <= GetStringVectorCapacity(self))
     {
       CString* middle = (CString*)((nint)rightBegin + (nint)(oldCount * 4u));
       AssignStrings(rightBegin, middle, begin);
@@ -156,8 +156,8 @@ internal partial class NativeModule
     }
     else
     {
-      DestroyHandleVector(self);
-      if (GetMaxHandleCount(self) < newCount)
+      DestroyStringVector(self);
+      if (GetMaxStringVectorSize(self) < newCount)
       {
         throw new ArgumentException("vector<T> too long");
       }

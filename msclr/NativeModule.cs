@@ -874,7 +874,7 @@ internal partial class NativeModule
     return result;
   }
 
-  internal static unsafe std.StringVector* ResetHandleVector(std.StringVector* self)
+  internal static unsafe std.StringVector* ResetStringVector(std.StringVector* self)
   {
     *(int*)self = 0;
     *(int*)((nint)self + 4) = 0;
@@ -882,9 +882,9 @@ internal partial class NativeModule
     return self;
   }
 
-  internal static unsafe void DestroyHandleVectorItems(std.StringVector* self)
+  internal static unsafe void DestroyStringVectorItems(std.StringVector* self)
   {
-    DestroyHandleVector(self);
+    DestroyStringVector(self);
   }
 
   internal static unsafe _GUID* GetIteratorPointer(std.GuidVectorIterator* self)
@@ -978,24 +978,24 @@ internal partial class NativeModule
   /// std.StringVector holds 4-byte string handles in the same begin, end and capacity layout, so byte spans
   /// shift right by 2.
   /// </summary>
-  internal static unsafe uint GetHandleVectorCapacity(std.StringVector* self)
+  internal static unsafe uint GetStringVectorCapacity(std.StringVector* self)
   {
     return (uint)(*(int*)((nint)self + 8) - *(int*)self >> 2);
   }
 
-  internal static unsafe std.StringVectorIterator* GetHandleVectorBegin(std.StringVector* self, std.StringVectorIterator* result)
+  internal static unsafe std.StringVectorIterator* GetStringVectorBegin(std.StringVector* self, std.StringVectorIterator* result)
   {
     *(int*)result = *(int*)self;
     return result;
   }
 
-  internal static unsafe std.StringVectorIterator* GetHandleVectorEnd(std.StringVector* self, std.StringVectorIterator* result)
+  internal static unsafe std.StringVectorIterator* GetStringVectorEnd(std.StringVector* self, std.StringVectorIterator* result)
   {
     *(int*)result = *(int*)((nint)self + 4);
     return result;
   }
 
-  internal static unsafe uint GetHandleVectorSize(std.StringVector* self)
+  internal static unsafe uint GetStringVectorSize(std.StringVector* self)
   {
     return (uint)(*(int*)((nint)self + 4) - *(int*)self >> 2);
   }
@@ -1018,7 +1018,7 @@ internal partial class NativeModule
   /// Each string in [begin, end) is released before the block is freed. The zeroed pointers make a
   /// repeat call do nothing.
   /// </summary>
-  internal static unsafe void DestroyHandleVector(std.StringVector* self)
+  internal static unsafe void DestroyStringVector(std.StringVector* self)
   {
     if (*(int*)self != 0)
     {
@@ -1160,7 +1160,7 @@ internal partial class NativeModule
   /// <summary>
   /// 1073741823 * 4 = 4294967292, the largest count of 4-byte elements that fits in 32 bits.
   /// </summary>
-  internal static unsafe uint GetMaxHandleCount(std.StringVector* self)
+  internal static unsafe uint GetMaxStringVectorSize(std.StringVector* self)
   {
     return 1073741823u;
   }
@@ -1170,7 +1170,7 @@ internal partial class NativeModule
     return AllocateStrings(_Count, 0);
   }
 
-  internal static unsafe std.StringVectorIterator* InitHandleIterator(std.StringVectorIterator* self, CString* _Parg, std._Container_base0* _Pvector)
+  internal static unsafe std.StringVectorIterator* InitStringIterator(std.StringVectorIterator* self, CString* _Parg, std._Container_base0* _Pvector)
   {
     *(CString**)self = _Parg;
     return self;
@@ -1228,7 +1228,7 @@ internal partial class NativeModule
     return UninitializedCopyGuidRange(_First, _Last, _Ptr, (GuidAllocator*)((nint)self + 12), tag);
   }
 
-  internal static unsafe CString* UninitCopyHandles(std.StringVector* self, std.StringVectorIterator _First, std.StringVectorIterator _Last, CString* _Ptr)
+  internal static unsafe CString* UninitCopyStrings(std.StringVector* self, std.StringVectorIterator _First, std.StringVectorIterator _Last, CString* _Ptr)
   {
     std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
     return UninitializedCopyStringIteratorRange(_First, _Last, _Ptr, (StringAllocator*)((nint)self + 12), tag);
@@ -1436,7 +1436,7 @@ internal partial class NativeModule
     return _Arg;
   }
 
-  internal static unsafe CString* ForwardHandle(CString* _Arg)
+  internal static unsafe CString* ForwardString(CString* _Arg)
   {
     return _Arg;
   }
@@ -1450,12 +1450,12 @@ internal partial class NativeModule
     ReleaseString(_Ptr);
   }
 
-  internal static unsafe CString* GetHandleIteratorValue(std.StringVectorIterator* self)
+  internal static unsafe CString* GetStringIteratorValue(std.StringVectorIterator* self)
   {
     return *(CString**)self;
   }
 
-  internal static unsafe std.StringVectorIterator* AdvanceHandleIterator(std.StringVectorIterator* self)
+  internal static unsafe std.StringVectorIterator* AdvanceStringIterator(std.StringVectorIterator* self)
   {
     *(int*)self = *(int*)self + 4;
     return self;
@@ -1465,7 +1465,7 @@ internal partial class NativeModule
   /// A null destination skips construction. The two-argument delete does nothing, so if
   /// AssignString2 throws, nothing is freed.
   /// </summary>
-  internal static unsafe void ConstructHandleGuarded(StringAllocator* _Alval, CString* _Pdest, CString* _Src)
+  internal static unsafe void ConstructStringGuarded(StringAllocator* _Alval, CString* _Pdest, CString* _Src)
   {
     CString* target;
     void* place = _Pdest;
@@ -1488,7 +1488,7 @@ internal partial class NativeModule
     }
   }
 
-  internal static unsafe void ConstructHandleSafe(StringAllocator* _Alval, CString* _Pdest, CString* _Src)
+  internal static unsafe void ConstructStringSafe(StringAllocator* _Alval, CString* _Pdest, CString* _Src)
   {
     CString* target = _Pdest;
     bool constructed = false;
@@ -1522,7 +1522,7 @@ internal partial class NativeModule
   /// Bit 0 of flags decides whether the memory is freed after the string is released. With the bit
   /// clear, only the release runs.
   /// </summary>
-  internal static unsafe void* ScalarDeleteHandle(CString* self, uint flags)
+  internal static unsafe void* ScalarDeleteString(CString* self, uint flags)
   {
     ReleaseString(self);
     if ((flags & 1u) != 0u)
@@ -1532,7 +1532,7 @@ internal partial class NativeModule
     return self;
   }
 
-  internal static unsafe void ConstructHandleAt(StringAllocator* self, CString* _Ptr, CString* _Val)
+  internal static unsafe void ConstructStringAt(StringAllocator* self, CString* _Ptr, CString* _Val)
   {
     CString* target;
     void* place = _Ptr;
@@ -1575,7 +1575,7 @@ internal partial class NativeModule
     return _Arg;
   }
 
-  internal static unsafe void ConstructHandleInPlace(StringAllocator* self, CString* _Ptr, CString* _Val)
+  internal static unsafe void ConstructStringInPlace(StringAllocator* self, CString* _Ptr, CString* _Val)
   {
     CString* target = _Ptr;
     bool constructed = false;
@@ -1596,7 +1596,7 @@ internal partial class NativeModule
     }
   }
 
-  internal static unsafe void ConstructHandleValue(CString* _Ptr, CString* _Val)
+  internal static unsafe void ConstructStringValue(CString* _Ptr, CString* _Val)
   {
     CString* target;
     void* place = _Ptr;
@@ -1813,7 +1813,7 @@ internal partial class NativeModule
     return (_GUID*)((int)(_Pos * 16u) + *(int*)self);
   }
 
-  internal static unsafe CString* GetHandleAt(std.StringVector* self, uint _Pos)
+  internal static unsafe CString* GetStringAt(std.StringVector* self, uint _Pos)
   {
     return (CString*)((int)(_Pos * 4u) + *(int*)self);
   }
