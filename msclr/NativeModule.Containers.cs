@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-// The STL (VC10) and MFC container helpers that the decompiled code calls, over the same 32-bit layouts:
+// The STL (VC10) and MFC container helpers that the module's code calls, over the same 32-bit layouts:
 // a vector is begin at 0, end at 4, end of capacity at 8 and allocator at 12; a wide string keeps up to 7
 // characters inline, its length at 16 and capacity at 20; a CString is one 4-byte handle.
 internal partial class NativeModule

@@ -1,4 +1,4 @@
-// Native types of the capture engine, the C++ runtime, STL, ATL and MFC, as the decompiled code sees them.
+// Native types of the capture engine, the C++ runtime, STL, ATL and MFC, as the module's code sees them.
 // Those used only through pointers are empty: the code reads and writes them at fixed offsets (32-bit
 // layouts). Those whose fields are read carry their real layout.
 using System.Runtime.InteropServices;
